@@ -1,0 +1,13 @@
+namespace Pelrevio.MyPasswordApp.Models
+{
+    /// <summary>
+    /// Plain item with string id, text and description.
+    /// </summary>
+    public class Item
+    {
+        public string Id { get; set; }
+        public string Text { get; set; }
+        public string Description { get; set; }
+
+    }
+}

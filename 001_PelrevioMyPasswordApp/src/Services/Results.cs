@@ -1,0 +1,12 @@
+namespace Pelrevio.MyPasswordApp.Services
+{
+    public class Results
+    {
+        public bool Success { get; set; }
+        public string Data { get; set; }
+        public string Message { get; set; }
+        public string MFAMethod { get; set; }
+        public long Id { get; set; }
+    }
+
+}
