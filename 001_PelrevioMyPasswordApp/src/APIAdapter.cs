@@ -13,6 +13,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Web;
 using Xamarin.Forms;
 
 namespace Pelrevio.MyPasswordApp
@@ -419,7 +420,7 @@ namespace Pelrevio.MyPasswordApp
         /// that, requestType=clients is added and whole pages are appended until a page is
         /// unsuccessful or empty. Any exception returns null, not a partial list.
         /// </summary>
-        public IList<Client> GetListOfClients(bool? isVault)
+        public IList<Client> GetListOfClients(bool? isVault = null)
         {
             string transactionType = "clients";
             var uri = V2GetInitializedUri(transactionType);

@@ -2,7 +2,6 @@ using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using Pelrevio.MyPasswordApp;
 using Pelrevio.MyPasswordApp.Services;
-using Pelrevio.MyPasswordApp.Personalization;
 using Pelrevio.MyPasswordApp.Pages;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,6 +1,5 @@
 using Pelrevio.MyPasswordApp.Models;
 using Pelrevio.MyPasswordApp.Services;
-using Pelrevio.MyPasswordApp.Utilities;
 using Realms;
 using System;
 using System.Linq;

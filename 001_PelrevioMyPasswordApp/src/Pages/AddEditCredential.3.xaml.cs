@@ -1,8 +1,5 @@
-using Pelrevio.MyPasswordApp.Common.Local;
-using Pelrevio.MyPasswordApp.Control;
 using Pelrevio.MyPasswordApp.Controls;
 using Pelrevio.MyPasswordApp.Services;
-using Pelrevio.MyPasswordApp.Settings;
 using Realms;
 using System;
 using Xamarin.Essentials;
@@ -33,14 +30,6 @@ namespace Pelrevio.MyPasswordApp.Pages
         private Button btnSave;
         private Frame lblLoading;
         private Button LoadingImg;
-
-        /// <summary>
-        /// The toolbar item and btnSave share one Clicked handler, so both paths save the same way.
-        /// </summary>
-        public AddEditCredential()
-        {
-            InitializeComponent();
-        }
 
         /// <summary>
         /// Looks in the page's own resources first, then falls back to the application's; a key in

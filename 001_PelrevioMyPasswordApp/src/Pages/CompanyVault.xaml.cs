@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Pelrevio.MyPasswordApp.Helpers;
-using Pelrevio.MyPasswordApp.Data;
 
 namespace Pelrevio.MyPasswordApp.Pages
 {

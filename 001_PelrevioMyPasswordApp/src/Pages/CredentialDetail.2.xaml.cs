@@ -9,6 +9,27 @@ namespace Pelrevio.MyPasswordApp.Pages
     /// </summary>
     public partial class CredentialDetail : ContentPage
     {
+        private Label lblStatus;
+        private Label FolderName;
+        private Label btnCopyUsername;
+        private Label lblPasswordSubtitle;
+        private Label lblPasswordHidden;
+        private Label lblPassword;
+        private Label btnViewPassword;
+        private Label btnCopyPassword;
+        private Label btnLaunchWebsite;
+        private StackLayout stkFolder;
+        private StackLayout notes;
+        private Grid grdUser;
+        private Grid grdPassword;
+        private Grid grdURL;
+        private Grid grdType;
+        private ActivityIndicator viewToglInd;
+        private ActivityIndicator copyToglInd;
+        private ActivityIndicator launchURLToglInd;
+        private TOTPElement totpElement;
+        private Frame FrameIntContainer;
+
         /// <summary>
         /// Builds the page layout and wires up its bindings and handlers.
         /// </summary>

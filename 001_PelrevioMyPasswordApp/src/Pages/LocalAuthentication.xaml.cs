@@ -4,6 +4,7 @@ using Plugin.Fingerprint;
 using Plugin.Fingerprint.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
 using Xamarin.Forms.Xaml;
 
 namespace Pelrevio.MyPasswordApp.Pages

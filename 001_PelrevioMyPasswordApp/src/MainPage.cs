@@ -1,0 +1,22 @@
+using Pelrevio.MyPasswordApp.Pages;
+using Pelrevio.MyPasswordApp.Services;
+using Xamarin.Forms;
+
+namespace Pelrevio.MyPasswordApp
+{
+    /// <summary>
+    /// The vault: My Vault, Company Vault and Clients, each in its own navigation stack. Creating it
+    /// starts loading the data, which the vault pages pick up through DataStore.OnClientsLoaded.
+    /// </summary>
+    public class MainPage : TabbedPage
+    {
+        public MainPage()
+        {
+            Children.Add(new NavigationPage(new MyVault()) { Title = "My Vault" });
+            Children.Add(new NavigationPage(new CompanyVault()) { Title = "Company Vault" });
+            Children.Add(new NavigationPage(new ClientVault()) { Title = "Clients" });
+
+            DataStore.InitializeData();
+        }
+    }
+}
