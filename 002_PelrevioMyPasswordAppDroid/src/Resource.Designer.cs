@@ -3,7 +3,6 @@
 namespace Pelrevio.MyPasswordApp.Droid {
     
     
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.99")]
     public partial class Resource {
         static Resource() {
             global::Android.Runtime.ResourceIdManager.UpdateIdValues();

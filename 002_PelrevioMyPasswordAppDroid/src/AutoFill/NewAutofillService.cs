@@ -11,7 +11,6 @@ using Android.Service.Autofill;
 using Android.Views;
 using Android.Views.Autofill;
 using Android.Widget;
-using Com.Pelrevio.MyPasswordApp;
 using Pelrevio.MyPasswordApp.Droid.AutoFill;
 using Pelrevio.MyPasswordApp.Helpers;
 using Pelrevio.MyPasswordApp.Models;
@@ -22,7 +21,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
     [Service(Name = "com.pelrevio.ocular.Autofill.NewAutofillService", Label = "Pelrevio", Exported = true, Permission = Android.Manifest.Permission.BindAutofillService)]
     [IntentFilter(new[] { "android.service.autofill.AutofillService" })]
     [MetaData("android.autofill", Resource = "@xml/autofillservice")]
-    class NewAutofillService : AutofillService
+    class NewAutofillService : Android.Service.Autofill.AutofillService
     {
         private int PendingIntentID { get; set; }
         private string CurrentURL { get; set; }
