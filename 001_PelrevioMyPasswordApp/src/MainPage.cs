@@ -15,6 +15,9 @@ namespace Pelrevio.MyPasswordApp
             Children.Add(new NavigationPage(new MyVault()) { Title = "My Vault" });
             Children.Add(new NavigationPage(new CompanyVault()) { Title = "Company Vault" });
             Children.Add(new NavigationPage(new ClientVault()) { Title = "Clients" });
+            // Settings opens from the overflow menu of each tab, on that tab's stack.
+            foreach (NavigationPage tab in Children)
+                tab.RootPage.ToolbarItems.Add(new ToolbarItem { Text = "Settings", Order = ToolbarItemOrder.Secondary, Command = new Command(() => tab.PushAsync(new Settings())) });
 
             DataStore.InitializeData();
         }

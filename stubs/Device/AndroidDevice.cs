@@ -17,18 +17,19 @@ using Xamarin.Forms.Platform.Android;
 
 namespace Pelrevio.Device
 {
-    public class AndroidDevice
+    public partial class AndroidDevice
     {
         /// <summary>The emulator's name for its host machine, which the app's Local Box data centre uses.</summary>
         public const string EmulatorHost = "10.0.2.2";
 
         readonly Instrumentation instrumentation = new Instrumentation();
         readonly Dictionary<ListView, int> rowsShown = new Dictionary<ListView, int>();
+        static MainActivity appActivity;
         Screen screen;
 
         public const string Commands =
             "tap N | type N text | pick N option | toggle N | enter N | scroll N | answer BUTTON | finger [other] | back | sleep | resume | look | quit\n" +
-            "  N is the number shown in [ ], an #id or a shown text";
+            "  N is the number shown in [ ], an #id or a shown text\n" + AutofillCommands;
 
         /// <summary>
         /// Makes a device whose app data lives in the data folder and whose network sends requests for
@@ -40,6 +41,7 @@ namespace Pelrevio.Device
             Environment.SetEnvironmentVariable("HOME", Path.GetFullPath(dataFolder));
             HttpClient.DefaultProxy = new EmulatorNetwork(vaultServer);
             MainLooper.Start();
+            BootAutofill();
         }
 
         public MainActivity Activity { get; private set; }
@@ -49,7 +51,14 @@ namespace Pelrevio.Device
         {
             MainLooper.Invoke(() =>
             {
-                Activity = new MainActivity();
+                // The alerts of the activity that was on screen go with it.
+                lock (AndroidPlatformServices.Dialogs)
+                    AndroidPlatformServices.Dialogs.Clear();
+                // So does the activity itself (of this device or an earlier one in this process), as
+                // when the app is closed: its pages disappear.
+                if (appActivity != null)
+                    instrumentation.CallActivityOnDestroy(appActivity);
+                appActivity = Activity = new MainActivity();
                 Activity.Intent = intent ?? new Intent("android.intent.action.MAIN");
                 instrumentation.CallActivityOnCreate(Activity, null);
                 instrumentation.CallActivityOnResume(Activity);
@@ -63,6 +72,12 @@ namespace Pelrevio.Device
         {
             MainLooper.WaitUntilIdle();
             string text = MainLooper.Invoke(Draw);
+            // Rows that came into view may have made the app change the screen (a list asking for its next page).
+            for (int i = 0; i < 3 && screen.RowsAppeared; i++)
+            {
+                MainLooper.WaitUntilIdle();
+                text = MainLooper.Invoke(Draw);
+            }
             if (screen.WebViews.Count > 0)
             {
                 foreach (var web in screen.WebViews)
@@ -76,6 +91,9 @@ namespace Pelrevio.Device
         string Draw()
         {
             screen = new Screen(rowsShown);
+            string system = DrawAutofill();
+            if (system != null)
+                return system;
             var app = Xamarin.Forms.Application.Current;
             var page = app?.MainPage;
             if (Activity != null && Activity.IsFinishing)
@@ -125,6 +143,8 @@ namespace Pelrevio.Device
             string rest = command.Trim().Substring(verb.Length).Trim();
             try
             {
+                if (DoAutofill(verb, rest))
+                    return Look();
                 switch (verb)
                 {
                     case "back":
@@ -146,8 +166,10 @@ namespace Pelrevio.Device
                     default:
                         if (words.Length < 2)
                             return "usage: " + Commands;
-                        var target = Find(words[1]);
-                        string value = words.Length > 2 ? words[2] : "";
+                        // Only type and pick take a value after the name; the others are named by all the rest.
+                        bool takesValue = verb == "type" || verb == "pick";
+                        var target = Find(takesValue ? words[1] : rest);
+                        string value = takesValue && words.Length > 2 ? words[2] : "";
                         MainLooper.Invoke(() => { Act(verb, target, value); return true; });
                         break;
                 }

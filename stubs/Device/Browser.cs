@@ -23,7 +23,9 @@ namespace Pelrevio.Device
         static readonly ConditionalWeakTable<WebView, Loaded> pages = new ConditionalWeakTable<WebView, Loaded>();
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 
-        public static string PageText(WebView web) => pages.TryGetValue(web, out var loaded) && loaded.Url == Url(web) ? loaded.Text : null;
+        /// <summary>The text of the page shown: a loaded URL's, or the HTML the app gave it.</summary>
+        public static string PageText(WebView web) => web.Source is HtmlWebViewSource html ? Text(html.Html ?? "")
+            : pages.TryGetValue(web, out var loaded) && loaded.Url == Url(web) ? loaded.Text : null;
 
         static string Url(WebView web) => (web.Source as UrlWebViewSource)?.Url;
 

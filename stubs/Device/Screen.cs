@@ -28,6 +28,10 @@ namespace Pelrevio.Device
         readonly Dictionary<ListView, int> rowsShown;
         public readonly List<Target> Targets = new List<Target>();
         public readonly List<WebView> WebViews = new List<WebView>();
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Cell, object> appeared = new System.Runtime.CompilerServices.ConditionalWeakTable<Cell, object>();
+
+        /// <summary>Whether rows came into view in this drawing, which the app may answer.</summary>
+        public bool RowsAppeared { get; private set; }
 
         public Screen(Dictionary<ListView, int> rowsShown)
         {
@@ -76,6 +80,7 @@ namespace Pelrevio.Device
                 case ContentPage content:
                     Line(indent, "== " + (string.IsNullOrEmpty(content.Title) ? content.GetType().Name : Clean(content.Title)) + " ==");
                     Toolbar(content, indent);
+                    View(NavigationPage.GetTitleView(content), indent);
                     if (content.Content != null)
                         View(content.Content, indent);
                     break;
@@ -101,15 +106,17 @@ namespace Pelrevio.Device
 
         static bool Tappable(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
+        /// <summary>Whether the view can be seen: visible, and not sized to nothing (its content is clipped away, as on Android).</summary>
+        static bool Shown(View view) => view != null && view.IsVisible && view.HeightRequest != 0 && view.WidthRequest != 0;
+
         /// <summary>Writes a view and what it holds, one line a view.</summary>
         public void View(View view, int indent)
         {
-            if (view == null || !view.IsVisible)
+            if (!Shown(view))
                 return;
             if (view is Layout && Tappable(view))
             {
-                string inline = Inline(view);
-                Line(indent, $"[{Add(view, inline)}] {inline}{Id(view)}");
+                Line(indent, Inline(view));
                 return;
             }
             switch (view)
@@ -128,13 +135,41 @@ namespace Pelrevio.Device
                     View(contentView.Content, indent);
                     return;
                 case Layout<View> layout:
+                    var drawn = new HashSet<View>();
                     foreach (var child in Ordered(layout))
-                        View(child, indent);
+                    {
+                        var over = Over(layout, child);
+                        if (over == null && !drawn.Contains(child))
+                            View(child, indent);
+                        else if (over != null && Overlay(over) && drawn.Add(over))
+                        {
+                            // A tap on what it lies over goes to it: one line, with the text beneath.
+                            string under = string.Join("  ", Ordered(layout).Where(x => Over(layout, x) == over).Select(Inline).Where(x => x.Length > 0));
+                            Line(indent, $"[{Add(over, under)}] {under}{Id(over)}");
+                        }
+                    }
                     return;
             }
             string line = Leaf(view);
             if (line != null)
                 Line(indent, line);
+        }
+
+        /// <summary>A tappable layout that shows nothing itself, laid over other views.</summary>
+        static bool Overlay(View view) => view is Layout && Tappable(view) && !((IElementController)view).LogicalChildren.OfType<View>().Any(Shown);
+
+        /// <summary>
+        /// In a grid, the topmost later child lying over all the view's cells that hides it (one with a
+        /// background) or takes its taps (an overlay); null when none does.
+        /// </summary>
+        static View Over(Layout<View> layout, View view)
+        {
+            if (!(layout is Grid))
+                return null;
+            bool Within(View cover) =>
+                Grid.GetRow(view) >= Grid.GetRow(cover) && Grid.GetRow(view) + Grid.GetRowSpan(view) <= Grid.GetRow(cover) + Grid.GetRowSpan(cover) &&
+                Grid.GetColumn(view) >= Grid.GetColumn(cover) && Grid.GetColumn(view) + Grid.GetColumnSpan(view) <= Grid.GetColumn(cover) + Grid.GetColumnSpan(cover);
+            return layout.Children.Skip(layout.Children.IndexOf(view) + 1).LastOrDefault(x => Shown(x) && Within(x) && (Overlay(x) || x.BackgroundColor.A > 0));
         }
 
         static IEnumerable<View> Ordered(Layout<View> layout)
@@ -202,8 +237,18 @@ namespace Pelrevio.Device
         /// <summary>A view's text on one line; what can be acted on inside it is numbered.</summary>
         string Inline(View view)
         {
-            if (view == null || !view.IsVisible)
+            if (!Shown(view))
                 return "";
+            if (view is Layout && Tappable(view))
+            {
+                string inner = Content(view);
+                return $"[{Add(view, inner)}] {inner}{Id(view)}";
+            }
+            return Content(view);
+        }
+
+        string Content(View view)
+        {
             switch (view)
             {
                 case ContentView contentView:
@@ -246,12 +291,22 @@ namespace Pelrevio.Device
             Line(indent, $"list, {rows.Count(x => x.Row >= 0)} rows{(list.IsRefreshing ? " (refreshing)" : "")}{refresh}{Id(list)}");
             foreach (var row in rows.Take(limit))
             {
-                list.SendCellAppearing(row.Cell);
-                string content = Cell(row.Cell);
+                // As the list's adapter does, a row coming into view appears once.
+                if (!appeared.TryGetValue(row.Cell, out _))
+                {
+                    appeared.Add(row.Cell, null);
+                    RowsAppeared = true;
+                    ((ICellController)row.Cell).SendAppearing();
+                }
                 if (row.Row < 0)
-                    Line(indent + 1, "-- " + content + " --");
-                else
-                    Line(indent + 1, $"[{Add(row.Cell, content, t => { t.List = list; t.Group = row.Group; t.Row = row.Row; })}] {content}");
+                {
+                    Line(indent + 1, "-- " + Cell(row.Cell) + " --");
+                    continue;
+                }
+                // The row is numbered before what can be acted on inside it.
+                var target = Targets[Add(row.Cell, null, t => { t.List = list; t.Group = row.Group; t.Row = row.Row; }) - 1];
+                target.Text = Cell(row.Cell);
+                Line(indent + 1, $"[{target.Number}] {target.Text}");
             }
             if (rows.Count > limit)
                 Line(indent + 1, $"[{Add(list, "scroll", t => t.List = list)}] ... {rows.Count - limit} more (scroll)");

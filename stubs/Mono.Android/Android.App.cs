@@ -37,6 +37,10 @@ namespace Android.App
         {
         }
 
+        protected internal virtual void OnDestroy()
+        {
+        }
+
         /// <summary>The back key; by default it finishes the activity.</summary>
         public virtual void OnBackPressed() => Finish();
 
@@ -65,6 +69,8 @@ namespace Android.App
         public void CallActivityOnResume(Activity activity) => activity.OnResume();
 
         public void CallActivityOnPause(Activity activity) => activity.OnPause();
+
+        public void CallActivityOnDestroy(Activity activity) => activity.OnDestroy();
 
         /// <summary>Stand-in: the system's call that an accessibility service is bound.</summary>
         public void CallServiceOnServiceConnected(Android.AccessibilityServices.AccessibilityService service) => service.OnServiceConnected();

@@ -275,7 +275,14 @@ namespace Realms
 
         readonly Dictionary<Type, Table> tables = new Dictionary<Type, Table>();
         readonly List<Subscription> subscriptions = new List<Subscription>();
+        readonly string path;
         WriteState writer;
+
+        Store(string path)
+        {
+            this.path = path;
+            DatabaseFile.Load(path, this, GetTable);
+        }
 
         public object Gate { get; } = new object();
 
@@ -285,7 +292,7 @@ namespace Realms
             {
                 if (!stores.TryGetValue(path, out var store))
                 {
-                    store = new Store();
+                    store = new Store(path);
                     stores[path] = store;
                 }
                 return store;
@@ -380,11 +387,27 @@ namespace Realms
         public void Commit(WriteState state)
         {
             List<Subscription> notified;
+            // An unwoven model's setters cannot raise PropertyChanged as woven ones do, so the
+            // properties a write changed on its stored objects are raised once it commits.
+            var written = new List<KeyValuePair<RealmObjectBase, string>>();
             lock (Gate)
             {
+                foreach (var saved in state.Values.Where(v => !v.Key.Schema.IsWoven))
+                {
+                    written.AddRange(saved.Key.Schema.ReadValues(saved.Key).Where(v => !Equals(v.Value, saved.Value[v.Key]))
+                        .Select(v => new KeyValuePair<RealmObjectBase, string>(saved.Key.Instance, v.Key)));
+                }
                 EndWrite(state);
                 var changed = ChangedTypes(state);
+                if (changed.Count > 0)
+                {
+                    DatabaseFile.Save(path, tables);
+                }
                 notified = subscriptions.Where(s => changed.Contains(s.Type)).ToList();
+            }
+            foreach (var change in written)
+            {
+                change.Key.NotifyPropertyChanged(change.Value);
             }
             foreach (var subscription in notified)
             {
@@ -452,13 +475,13 @@ namespace Realms
                 }
                 return;
             }
+            // An unwoven model's values changed unseen in the write, so they are put back unseen too.
             foreach (var property in row.Schema.Properties)
             {
                 var value = saved[property.Name];
                 if (!Equals(property.GetValue(row.Instance), value))
                 {
                     property.SetValue(row.Instance, value);
-                    restored.Add(new KeyValuePair<RealmObjectBase, string>(row.Instance, property.Name));
                 }
             }
         }

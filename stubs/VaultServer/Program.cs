@@ -78,7 +78,7 @@ object CredentialJson(User u, Credential cr)
     var cl = vault.ClientOf(cr.ClientId);
     return new
     {
-        id = cr.Id, username = cr.Username, description = cr.Description,
+        id = cr.Id, Pass_Id = cr.Id, username = cr.Username, description = cr.Description,
         credentialTypeName = vault.D.CredentialTypes.FirstOrDefault(t => t.Id == cr.TypeId)?.Name, credentialTypeId = cr.TypeId,
         totp = cr.TotpSecret != null, folderId = cr.FolderId, url = cr.Url, notes = cr.Notes,
         isInMyVault = Vault.OwnVault(u, cl), client = new { id = cl.Id, name = cl.Name, ad = (string)null, azure = 0, frequency = 0 },

@@ -31,6 +31,13 @@ namespace Xamarin.Forms.Platform.Android
         protected void LoadApplication(Application application)
         {
             this.application = application;
+            // As the platform does when the main page is replaced, the pages shown modally go with the old one.
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                    while (application.MainPage?.Navigation.ModalStack.Count > 0)
+                        application.MainPage.Navigation.PopModalAsync(false);
+            };
             application.SendStart();
             MainLooper.Settled -= ShowPages;
             MainLooper.Settled += ShowPages;
@@ -45,6 +52,8 @@ namespace Xamarin.Forms.Platform.Android
         /// </summary>
         void ShowPages()
         {
+            foreach (var root in new[] { application.MainPage }.Concat(application.MainPage?.Navigation.ModalStack ?? new Page[0]).Where(p => p != null))
+                Render(root);
             var visible = new List<Page>();
             var page = application.MainPage?.Navigation.ModalStack.LastOrDefault() ?? application.MainPage;
             while (page != null)
@@ -58,6 +67,17 @@ namespace Xamarin.Forms.Platform.Android
             shown = visible;
             foreach (var appearing in visible.Except(previous))
                 appearing.SendAppearing();
+        }
+
+        /// <summary>
+        /// As the renderers do, every page kept on screen, in a navigation stack or a tab has a
+        /// renderer, so it is platform-enabled: alerts and action sheets it asked for show then.
+        /// </summary>
+        static void Render(Page page)
+        {
+            page.IsPlatformEnabled = true;
+            foreach (var child in ((IElementController)page).LogicalChildren.OfType<Page>())
+                Render(child);
         }
 
         /// <summary>
@@ -76,6 +96,16 @@ namespace Xamarin.Forms.Platform.Android
             }
             if (page == null || !page.SendBackButtonPressed())
                 base.OnBackPressed();
+        }
+
+        /// <summary>As the renderers do when they detach, the pages on screen get Disappearing.</summary>
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            MainLooper.Settled -= ShowPages;
+            foreach (var gone in Enumerable.Reverse(shown))
+                gone.SendDisappearing();
+            shown.Clear();
         }
 
         protected override void OnPause()

@@ -53,11 +53,14 @@ namespace Pelrevio.MyPasswordApp.Helpers
         private void UpdateTOTP(string passwordId, bool totpSet)
         {
             var realmDB = RealmDBFactory.GetInstance();
-            // passwordId must be numeric text; Convert.ToInt64 throws otherwise. A missing
-            // credential leaves item null.
+            // passwordId must be numeric text; Convert.ToInt64 throws otherwise.
             var item = realmDB.All<Models.Credential>()
                     .Where(x => x.Id == Convert.ToInt64(passwordId))
                     .FirstOrDefault();
+            // A new credential's key is saved before the credential is stored here, so there is
+            // no local flag to update yet; the next sync brings it.
+            if (item == null)
+                return;
             realmDB.Write(() =>
             {
                 item.Totp = totpSet;
