@@ -367,5 +367,18 @@ namespace Pelrevio.Tests
 
             Assert.Contains("Log in with Pelrevio", phone.Device.Start());
         }
+
+        [Fact]
+        public void AnErrorLogReachesTheServerWithItsRequestIdAndTheSignedInUser()
+        {
+            SignIn("alice@acme.example", "Alice#Vault1");
+
+            string id = MainLooper.Invoke(() => Pelrevio.MyPasswordApp.Services.Logger.WriteLog("Failed to load vaults", new InvalidOperationException("no vault")));
+
+            string logs = server.Call(HttpMethod.Get, "/stand-in/logs?requestId=" + id);
+            Assert.Contains("Failed to load vaults", logs);
+            Assert.Contains("no vault", logs);
+            Assert.Contains("alice@acme.example", logs);
+        }
     }
 }
