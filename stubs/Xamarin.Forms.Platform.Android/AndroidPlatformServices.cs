@@ -19,7 +19,8 @@ namespace Xamarin.Forms.Platform.Android
 {
     /// <summary>
     /// The device's main thread: it runs posted work, timers, ticks and await continuations in
-    /// the order they arrive.
+    /// the order they arrive. Timers and animation ticks are "ticks": they do not keep the device
+    /// from counting as idle.
     /// </summary>
     public class MainLooper : SynchronizationContext
     {
@@ -51,9 +52,9 @@ namespace Xamarin.Forms.Platform.Android
                     }
                     finally
                     {
+                        Settle();
                         if (!item.Tick)
                         {
-                            Settle();
                             lastWork = Environment.TickCount64;
                             Interlocked.Decrement(ref busy);
                         }
@@ -63,7 +64,7 @@ namespace Xamarin.Forms.Platform.Android
             Thread.Start();
         }
 
-        /// <summary>Raised on the main thread after each piece of work (ticks aside).</summary>
+        /// <summary>Raised on the main thread after each piece of work.</summary>
         public static event Action Settled;
 
         static void Settle()
@@ -112,7 +113,8 @@ namespace Xamarin.Forms.Platform.Android
         }
 
         /// <summary>
-        /// Waits until the main thread has had no work (ticks aside) and no request was under way
+        /// Waits until the main thread has had no work (timers and animation ticks aside, which
+        /// run on whether the user waits or not) and no request was under way
         /// for the quiet time, or the longest wait has passed.
         /// </summary>
         public static void WaitUntilIdle(int quietMilliseconds = 300, int longestMilliseconds = 15000)
@@ -325,7 +327,7 @@ namespace Xamarin.Forms.Platform.Android
                     timer.Change(interval, Timeout.InfiniteTimeSpan);
                 else
                     timer.Dispose();
-            }), null, interval, Timeout.InfiniteTimeSpan);
+            }, tick: true), null, interval, Timeout.InfiniteTimeSpan);
         }
 
         public void QuitApplication() => QuitRequested = true;
