@@ -238,13 +238,15 @@ namespace Pelrevio.Device
                         throw new ArgumentException("toggle goes to a switch or a checkbox");
                     break;
                 case "scroll":
-                    var list = target.List ?? throw new ArgumentException("scroll goes to a list");
-                    rowsShown[list] = (rowsShown.TryGetValue(list, out int shown) ? shown : 10) + 10;
+                    Scroll(target.List ?? throw new ArgumentException("scroll goes to a list"));
                     break;
                 default:
                     throw new ArgumentException("unknown command; " + Commands);
             }
         }
+
+        /// <summary>Scrolls the list down by a screen of rows.</summary>
+        void Scroll(ListView list) => rowsShown[list] = (rowsShown.TryGetValue(list, out int shown) ? shown : Screen.RowsPerScreen) + Screen.RowsPerScreen;
 
         void Tap(Target target)
         {
@@ -281,7 +283,7 @@ namespace Pelrevio.Device
                     list.BeginRefresh();
                     break;
                 case ListView list:
-                    rowsShown[list] = (rowsShown.TryGetValue(list, out int shown) ? shown : 10) + 10;
+                    Scroll(list);
                     break;
                 case Switch toggle:
                     toggle.IsToggled = !toggle.IsToggled;

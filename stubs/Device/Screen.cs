@@ -25,6 +25,9 @@ namespace Pelrevio.Device
     class Screen
     {
         readonly StringBuilder text = new StringBuilder();
+        /// <summary>How many list rows fit on the screen.</summary>
+        public const int RowsPerScreen = 10;
+
         readonly Dictionary<ListView, int> rowsShown;
         public readonly List<Target> Targets = new List<Target>();
         public readonly List<WebView> WebViews = new List<WebView>();
@@ -270,7 +273,7 @@ namespace Pelrevio.Device
             if (list.Header is View header)
                 View(header, indent);
             var items = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
-            int limit = rowsShown.TryGetValue(list, out int shown) ? shown : 10;
+            int limit = rowsShown.TryGetValue(list, out int shown) ? shown : RowsPerScreen;
             var rows = new List<(Cell Cell, int Group, int Row)>();
             if (list.IsGroupingEnabled)
             {
