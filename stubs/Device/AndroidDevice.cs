@@ -41,7 +41,7 @@ namespace Pelrevio.Device
             Environment.SetEnvironmentVariable("HOME", Path.GetFullPath(dataFolder));
             HttpClient.DefaultProxy = new EmulatorNetwork(vaultServer);
             MainLooper.Start();
-            BootAutofill();
+            BootAutofill(dataFolder);
         }
 
         public MainActivity Activity { get; private set; }
@@ -90,6 +90,7 @@ namespace Pelrevio.Device
 
         string Draw()
         {
+            KeepSystemSettings();
             screen = new Screen(rowsShown);
             string system = DrawAutofill();
             if (system != null)

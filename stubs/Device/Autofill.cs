@@ -9,6 +9,7 @@
 // user turn either service on or off; back returns to the app.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
@@ -68,6 +69,7 @@ namespace Pelrevio.Device
         bool otherInFront;
         string settingsPage;
         Activity autofillActivity;
+        string systemSettings;
 
         bool AppInFront => settingsPage == null && !otherInFront;
 
@@ -84,17 +86,28 @@ namespace Pelrevio.Device
             public string Note;
         }
 
-        /// <summary>A new phone: no autofill service chosen, no accessibility service on, nothing over the screen.</summary>
-        void BootAutofill()
+        /// <summary>
+        /// Boots the phone with the autofill service and accessibility service its system settings in the
+        /// data folder keep (a new folder is a new phone: no service chosen, none on), nothing over the screen.
+        /// </summary>
+        void BootAutofill(string dataFolder)
         {
             running = this;
-            Autofill.HasEnabledAutofillServices = false;
+            systemSettings = Path.Combine(dataFolder, "system-settings");
+            var kept = File.Exists(systemSettings) ? File.ReadAllLines(systemSettings) : new string[0];
+            Autofill.HasEnabledAutofillServices = kept.Contains("autofill");
             Accessibility.EnabledServices.Clear();
             lock (Windows.Views)
                 Windows.Views.Clear();
             foreach (var browser in browsers)
                 Phone.PackageManager.InstalledApps[browser.Key] = browser.Value.Label;
+            if (kept.Contains("accessibility"))
+                MainLooper.Invoke(() => { TurnAccessibilityService(true); return true; });
         }
+
+        /// <summary>Android writes its system settings as they change, whether the user or the app changed them.</summary>
+        void KeepSystemSettings() => File.WriteAllText(systemSettings,
+            (Autofill.HasEnabledAutofillServices ? "autofill\n" : "") + (Accessibility.EnabledServices.Count > 0 ? "accessibility\n" : ""));
 
         /// <summary>
         /// Brings another app's form with these fields in front (a page of the browser when a web domain
@@ -334,14 +347,18 @@ namespace Pelrevio.Device
                 case "browse":
                     throw new ArgumentException("usage: " + AutofillCommands);
                 case "back" when !AppInFront:
+                    bool closed = Activity == null || Activity.IsFinishing;
                     MainLooper.Invoke(() =>
                     {
                         settingsPage = null;
                         otherInFront = false;
-                        if (Activity != null && !Activity.IsFinishing)
+                        if (!closed)
                             instrumentation.CallActivityOnResume(Activity);
                         return true;
                     });
+                    // The app's activity has finished: the launcher starts the app again.
+                    if (closed)
+                        Start();
                     return true;
                 case "tap" when !AppInFront:
                 case "toggle" when !AppInFront:

@@ -2,11 +2,12 @@
 // APIAdapter (legacy /api/... with token= in the query, /api/v2/... with the x-access-token
 // header, identifier= on every URL), SSOHelper (sso/loginUrl) and Logger (v2/logger/{type}).
 // Replies are shaped as the app's Models/ and Models/ApiV2/ classes read them (Newtonsoft,
-// case-insensitive names) and computed from seed.json, changed in memory for the process life.
+// case-insensitive names) and computed from seed.json, changed in memory for the process life;
+// the sessions it hands out are kept in a file (default sessions.json beside the program) across restarts.
 // Extra endpoints under /stand-in/ play the user's phone and mailbox (approve a push or magic
 // link, show an authenticator code), the single sign-on page, the logo, and the received logs.
 //
-//   dotnet run --project stubs/VaultServer -- [--urls http://127.0.0.1:5082] [--seed path/to/seed.json] [--token-lifetime 900]
+//   dotnet run --project stubs/VaultServer -- [--urls http://127.0.0.1:5082] [--seed path/to/seed.json] [--token-lifetime 900] [--sessions path/to/sessions.json]
 //
 // The device reaches it through a proxy as absolute-form requests for 10.0.2.2:81/82; nothing
 // here depends on the Host value. URLs handed out point at http://127.0.0.1:<this server's port>.
@@ -31,9 +32,10 @@ builder.WebHost.ConfigureKestrel(k => k.AllowHostHeaderOverride = true);
 builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
 var seedPath = builder.Configuration["seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed.json");
 var lifetime = TimeSpan.FromSeconds(double.Parse(builder.Configuration["token-lifetime"] ?? "900", CultureInfo.InvariantCulture));
-var vault = Vault.Load(seedPath, lifetime);
+var sessionsPath = builder.Configuration["sessions"] ?? Path.Combine(AppContext.BaseDirectory, "sessions.json");
+var vault = Vault.Load(seedPath, lifetime, sessionsPath);
 var app = builder.Build();
-Console.WriteLine($"Vault server stand-in: seed {Path.GetFullPath(seedPath)}, access tokens live {lifetime.TotalSeconds:0} s");
+Console.WriteLine($"Vault server stand-in: seed {Path.GetFullPath(seedPath)}, sessions {Path.GetFullPath(sessionsPath)}, access tokens live {lifetime.TotalSeconds:0} s");
 
 app.Use(async (c, next) =>
 {
