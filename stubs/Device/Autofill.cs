@@ -69,7 +69,7 @@ namespace Pelrevio.Device
         bool otherInFront;
         string settingsPage;
         Activity autofillActivity;
-        string systemSettings;
+        string systemSettings, keptSettings;
 
         bool AppInFront => settingsPage == null && !otherInFront;
 
@@ -106,8 +106,12 @@ namespace Pelrevio.Device
         }
 
         /// <summary>Android writes its system settings as they change, whether the user or the app changed them.</summary>
-        void KeepSystemSettings() => File.WriteAllText(systemSettings,
-            (Autofill.HasEnabledAutofillServices ? "autofill\n" : "") + (Accessibility.EnabledServices.Count > 0 ? "accessibility\n" : ""));
+        void KeepSystemSettings()
+        {
+            var settings = (Autofill.HasEnabledAutofillServices ? "autofill\n" : "") + (Accessibility.EnabledServices.Count > 0 ? "accessibility\n" : "");
+            if (settings != keptSettings)
+                File.WriteAllText(systemSettings, keptSettings = settings);
+        }
 
         /// <summary>
         /// Brings another app's form with these fields in front (a page of the browser when a web domain
