@@ -364,8 +364,10 @@ namespace Pelrevio.MyPasswordApp
         /// <summary>
         /// Gets a new access token. The refresh token and the legacy token are left as they were;
         /// only the access token and the expiry are replaced. Returns false on an empty reply or
-        /// when the server refuses.
+        /// when the server refuses. One refresh runs at a time, since the page tasks share the
+        /// tokens and the client.
         /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
         private bool RefreshToken()
         {
             string transactionType = "auth/refresh";
@@ -512,6 +514,7 @@ namespace Pelrevio.MyPasswordApp
 
         /// <summary>
         /// Each inner list is one page of up to 500 credentials. Pages come back in no fixed order.
+        /// Null when the first page fails, so the caller can try again.
         /// </summary>
         public List<List<Credential>> GetListOfClientWithPasswords()
         {
@@ -521,7 +524,7 @@ namespace Pelrevio.MyPasswordApp
             requestParams.Add(new KeyValuePair<string, string>("page", "1"));
             requestParams.Add(new KeyValuePair<string, string>("state", "active"));
 
-            return GetResultForPaginatedRequest<Credential>("passwords", requestParams).ToList();
+            return GetResultForPaginatedRequest<Credential>("passwords", requestParams)?.ToList();
         }
 
         /// <summary>
@@ -1268,7 +1271,8 @@ namespace Pelrevio.MyPasswordApp
 
             if (response.StatusCode == HttpStatusCode.BadRequest && TokenExpired(result) && RefreshToken())
             {
-                return HttpClient.PostAsync(url, content).Result.Content.ReadAsStringAsync().Result;
+                // The retry gets its own content, since the first one was disposed once sent.
+                return HttpClient.PostAsync(url, new FormUrlEncodedContent(postData)).Result.Content.ReadAsStringAsync().Result;
             }
 
             return result;
@@ -1287,7 +1291,7 @@ namespace Pelrevio.MyPasswordApp
 
                 if (response.StatusCode == HttpStatusCode.BadRequest && TokenExpired(result) && RefreshToken())
                 {
-                    response = await HttpClient.PostAsync(url, content);
+                    response = await HttpClient.PostAsync(url, new FormUrlEncodedContent(postData));
                     result = await response.Content.ReadAsStringAsync();
                 }
 

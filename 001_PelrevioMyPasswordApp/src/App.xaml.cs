@@ -47,9 +47,11 @@ namespace Pelrevio.MyPasswordApp
                 nav.BarBackgroundColor = Color.FromRgb(246, 246, 246); //f6f6f6
                 nav.BarTextColor = Color.Black; 
                 AppSettings.AutofillDomain = "";
-                // This is assigned after AuthLocal, so the picker replaces whatever page LoginUser
-                // set synchronously.
-                MainPage = nav;
+                // This is assigned after AuthLocal, so the picker replaces the vault or the local
+                // unlock that LoginUser set synchronously (the picker asks for the local unlock
+                // itself); a failed sign-in keeps its sign-in page.
+                if (!AppSettings.RememberMe || MainPage is MainPage || MainPage is LocalAuthentication)
+                    MainPage = nav;
 
             }
             else

@@ -101,7 +101,7 @@ namespace Pelrevio.MyPasswordApp
                     // Older installs kept this value in plain settings; the first read copies it
                     // into secure storage and deletes the plain copy, so later reads use secure
                     // storage only.
-                    SecureStorage.SetAsync(KEY_STORED_USERLOGIN, CurrentSettings.GetValueOrDefault(KEY_STORED_USERLOGIN, ""));
+                    SecureStorage.SetAsync(KEY_STORED_USERLOGIN, CurrentSettings.GetValueOrDefault(KEY_STORED_USERLOGIN, "")).Wait();
                     CurrentSettings.Remove(KEY_STORED_USERLOGIN);
                 }
 
@@ -146,7 +146,7 @@ namespace Pelrevio.MyPasswordApp
                 // login.
                 if (CurrentSettings.Contains(KEY_APIKEY))
                 {
-                    SecureStorage.SetAsync(KEY_APIKEY, CurrentSettings.GetValueOrDefault(KEY_APIKEY, ""));
+                    SecureStorage.SetAsync(KEY_APIKEY, CurrentSettings.GetValueOrDefault(KEY_APIKEY, "")).Wait();
                     CurrentSettings.Remove(KEY_APIKEY);
                 }
 
@@ -290,7 +290,7 @@ namespace Pelrevio.MyPasswordApp
                 // login.
                 if (CurrentSettings.Contains(KEY_AUTH_PIN))
                 {
-                    SecureStorage.SetAsync(KEY_AUTH_PIN, CurrentSettings.GetValueOrDefault(KEY_AUTH_PIN, ""));
+                    SecureStorage.SetAsync(KEY_AUTH_PIN, CurrentSettings.GetValueOrDefault(KEY_AUTH_PIN, "")).Wait();
                     CurrentSettings.Remove(KEY_AUTH_PIN);
                 }
 
@@ -447,7 +447,7 @@ namespace Pelrevio.MyPasswordApp
                 // this getter so that older plain copies get moved.
                 if (CurrentSettings.Contains(KEY_REALMDB_ENCRYPTION))
                 {
-                    SecureStorage.SetAsync(KEY_REALMDB_ENCRYPTION, CurrentSettings.GetValueOrDefault(KEY_REALMDB_ENCRYPTION, ""));
+                    SecureStorage.SetAsync(KEY_REALMDB_ENCRYPTION, CurrentSettings.GetValueOrDefault(KEY_REALMDB_ENCRYPTION, "")).Wait();
                     CurrentSettings.Remove(KEY_REALMDB_ENCRYPTION);
                 }
 

@@ -364,7 +364,10 @@ namespace Pelrevio.Tests
             tokens.Expiry = DateTime.UtcNow.AddMinutes(-1).ToString("o");
             tokens.V2RefreshToken = "revoked";
             AppSettings.ApiTokens = tokens;
+            var autofill = new Android.Content.Intent();
+            autofill.PutExtra("SelectingPasswordForAutoSelect", true);
 
+            Assert.Contains("Log in with Pelrevio", phone.Device.Start(autofill));
             Assert.Contains("Log in with Pelrevio", phone.Device.Start());
         }
 

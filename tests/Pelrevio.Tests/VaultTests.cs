@@ -3,7 +3,11 @@ using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Pelrevio.MyPasswordApp;
+using Pelrevio.MyPasswordApp.Helpers;
+using Pelrevio.MyPasswordApp.Models;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Pelrevio.Tests
@@ -138,6 +142,44 @@ namespace Pelrevio.Tests
         }
 
         [Fact]
+        public void TheTotpCodeFollowsItsWindowAndStaysHiddenOnceHidden()
+        {
+            SignIn();
+            phone.Do("tap Company Vault", "tap Microsoft 365 Admin", "tap #btnViewPassword");
+
+            // Just past the start of the next 30-second window.
+            void NextWindow() => Thread.Sleep(32500 - (int)(DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() % 30000));
+            NextWindow();
+            Assert.Contains("\"" + TotpCodes("KRUGKIDROVUWG2ZAMJZG653OEBTG66BA")[0] + "\"", phone.Device.Look());
+
+            phone.Do("tap #btnViewPassword");
+            NextWindow();
+            string hidden = phone.Device.Look();
+            Assert.DoesNotContain(TotpCodes("KRUGKIDROVUWG2ZAMJZG653OEBTG66BA")[0], hidden);
+            Assert.Contains("\"TOTP Code\"", hidden);
+        }
+
+        [Fact]
+        public void TheDetailKeepsItsSiteButtonAndDropsAFolderThatIsGone()
+        {
+            SignIn();
+            string detail = phone.Do("tap Finance", "tap Online Bank");
+            Assert.Matches("\n\"Finance\"\n", detail);
+
+            string opened = phone.Do("tap " + After(detail, "https://bank.example.com"));
+            Assert.Contains("opened: https://bank.example.com/", opened);
+            Assert.NotEqual("", After(opened, "https://bank.example.com"));
+
+            MainLooper.Invoke(() =>
+            {
+                var realm = RealmDBFactory.GetInstance();
+                realm.Write(() => realm.Remove(realm.All<Folder>().ToList().Single(f => f.Name == "Finance")));
+                return 0;
+            });
+            Assert.DoesNotMatch("\n\"Finance\"\n", phone.Do("tap #btnEdit", "back"));
+        }
+
+        [Fact]
         public void DisablingACredentialTakesItOffTheList()
         {
             SignIn();
@@ -202,9 +244,11 @@ namespace Pelrevio.Tests
             Assert.Contains("\"" + random + "\"", phone.Do("tap #btnViewPassword"));
 
             string renamed = description + " B";
-            string detail = phone.Do("tap #btnEdit", "type #tbxDescription " + renamed, "tap #btnSave");
+            string detail = phone.Do("tap #btnEdit", "type #tbxDescription " + renamed, "type #tbxPassword Router-Pw-2", "tap #btnSave");
             Assert.Contains("== Credential Details ==", detail);
             Assert.Contains("\"" + renamed + "\"", detail);
+            Assert.Null(RealmDBFactory.GetInstance().All<Credential>().ToList().Single(c => c.Description == renamed).Password);
+            Assert.Contains("\"Router-Pw-2\"", phone.Do("tap #btnViewPassword"));
         }
 
         [Fact]

@@ -99,7 +99,9 @@ namespace Pelrevio.MyPasswordApp.Controls
         {
             if (!isTotpTimerSetup)
             {
-                timer = VALID_CODE_LENGTH;
+                // The countdown runs to the end of the current 30-second code window, so the new
+                // code is fetched when the window changes.
+                timer = VALID_CODE_LENGTH - (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() % VALID_CODE_LENGTH);
                 // Resetting Progress to 0 and animating to 1 replays the 30000 ms ring animation
                 // from the XAML, matching the 30-second countdown.
                 totpTimer.Progress = 0;
@@ -110,19 +112,20 @@ namespace Pelrevio.MyPasswordApp.Controls
                 {
                     timer--;
 
-                    // After 30 ticks, e.g. 30 seconds, the counter wraps back to 30, the ring
-                    // restarts and listeners are told a new code is due.
-                    if (timer <= 0)
+                    // At the end of the window the counter wraps back to the next window's end, the
+                    // ring restarts and listeners are told a new code is due, unless the timer was
+                    // hidden, which stops it below.
+                    if (timer <= 0 && grdTOTPTimer.IsVisible)
                     {
-                        timer = VALID_CODE_LENGTH;
+                        timer = VALID_CODE_LENGTH - (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() % VALID_CODE_LENGTH);
                         totpTimer.Progress = 0;
                         totpTimer.AnimatedProgress = 1;
                         newCodeEvent.Invoke(this, new EventArgs());
                     }
 
-                    // Cancellation is checked only on a tick, so the timer stops up to a second
-                    // after CancelTimer and may still raise one more new-code event first.
-                    if (cancellation.IsCancellationRequested)
+                    // Cancellation and hiding are checked only on a tick, so the timer stops up to
+                    // a second after CancelTimer or ShowTimer(false).
+                    if (cancellation.IsCancellationRequested || !grdTOTPTimer.IsVisible)
                     {
                         // Clearing the flag lets a later ShowTimer(true) start a new timer.
                         isTotpTimerSetup = false;

@@ -293,9 +293,9 @@ namespace Pelrevio.MyPasswordApp.Pages
         {
             if (cbxIsVault.IsToggled)
             {
-                // This selects the first vault client, which may be the company vault. The client
-                // SelectedIndexChanged handler then updates the credential.
-                cmbClient.SelectedItem = Clients.FirstOrDefault(x => x.IsVault);
+                // This selects the personal vault, the vault client that is not the company vault.
+                // The client SelectedIndexChanged handler then updates the credential.
+                cmbClient.SelectedItem = Clients.FirstOrDefault(x => x.IsVault && !x.Is_Company_Vault);
             }
             else
             {
@@ -519,8 +519,8 @@ namespace Pelrevio.MyPasswordApp.Pages
                     if (!CredentialHelper.IsEdit)
                     {
                         // A TOTP failure here still lets the save continue, because the credential
-                        // already exists on the server. The loading and save toggles flip here and
-                        // again below, so they end in their original state.
+                        // already exists on the server. The loading and save toggles are set back
+                        // below, so they end in their original state.
                         if (!HandleTOTP(result.Id.ToString()))
                         {
                             lblStatus.Text = "Credential saved but failed to update TOTP Code";
@@ -542,13 +542,15 @@ namespace Pelrevio.MyPasswordApp.Pages
                     }
                     else
                     {
+                        // As for a new credential, the local copy never keeps the password.
+                        CredentialItem.Password = null;
                         transaction.Commit();
                     }
                     
                     await UpdateUI();
 
-                    lblLoading.IsVisible = !lblLoading.IsVisible;
-                    btnSave.IsVisible = !btnSave.IsVisible;
+                    lblLoading.IsVisible = false;
+                    btnSave.IsVisible = true;
                 }
                 else
                 {

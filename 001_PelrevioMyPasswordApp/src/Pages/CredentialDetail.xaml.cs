@@ -39,17 +39,17 @@ namespace Pelrevio.MyPasswordApp.Pages
         {
             base.OnAppearing();
             // Reloads the credential by Id so edits saved on another page show here; it relies on
-            // CredentialItem already being set by the credential constructor, and a null result is
-            // only guarded for the folder lookup, not for the TOTP init below.
+            // CredentialItem already being set by the credential constructor, and a null result
+            // (the credential was removed) is guarded for the folder lookup and the TOTP init below.
             CredentialItem = RealmDBFactory.GetInstance().All<Credential>().Where(n => n.Id == CredentialItem.Id).FirstOrDefault();
             this.helper = new CredentialHelper(CredentialItem);
             this.BindingContext = CredentialItem;
 
-            if (CredentialItem != null && CredentialItem.Folder_Id != 0)
+            if (CredentialItem != null)
             {
-                // FirstOrDefault returns null when the folder Id is not among this client's
-                // folders, and reading Name then throws.
-                FolderName.Text = Folders.FirstOrDefault(x => x.Id == CredentialItem.Folder_Id).Name;
+                // The name is empty when the credential has no folder any more, or when its folder
+                // Id is not among this client's folders.
+                FolderName.Text = Folders.FirstOrDefault(x => x.Id == CredentialItem.Folder_Id)?.Name;
             }
 
             // A negative HeightRequest means the plain password label is showing, so returning to
@@ -62,7 +62,8 @@ namespace Pelrevio.MyPasswordApp.Pages
                 lblPassword.HeightRequest = 0;
                 lblPasswordHidden.HeightRequest = -1;
             }
-            totpElement.Init(CredentialItem.Totp, CredentialItem.Id.ToString(), CredentialItem.Username, false, PermissionStore.PasswordTotpAddRemove);
+            if (CredentialItem != null)
+                totpElement.Init(CredentialItem.Totp, CredentialItem.Id.ToString(), CredentialItem.Username, false, PermissionStore.PasswordTotpAddRemove);
         }
 
         protected override void OnDisappearing()
@@ -81,7 +82,7 @@ namespace Pelrevio.MyPasswordApp.Pages
 
             if (credential.Folder_Id != 0)
             {
-                FolderName.Text = Folders.FirstOrDefault(x => x.Id == credential.Folder_Id).Name;
+                FolderName.Text = Folders.FirstOrDefault(x => x.Id == credential.Folder_Id)?.Name;
             }
             else
             {
@@ -95,8 +96,8 @@ namespace Pelrevio.MyPasswordApp.Pages
         {
             if (CredentialItem.URL == "") return;
 
-            // With this setting on, the password is put on the clipboard before the site opens;
-            // the button is toggled once here and once below, so it ends up visible again.
+            // With this setting on, the password is put on the clipboard before the site opens,
+            // with the button hidden meanwhile; it is shown again below.
             if (AppSettings.URLAlwaysCopyPassword)
             {
                 btnLaunchWebsite.IsVisible = !btnLaunchWebsite.IsVisible;
@@ -105,7 +106,7 @@ namespace Pelrevio.MyPasswordApp.Pages
                 CrossClipboard.Current.SetText(credPassword);
             }
 
-            btnLaunchWebsite.IsVisible = !btnLaunchWebsite.IsVisible;
+            btnLaunchWebsite.IsVisible = true;
             helper.LaunchWebsite(this);
         }
 

@@ -301,12 +301,11 @@ namespace Pelrevio.MyPasswordApp.Pages
 
             try
             {               
-                // Reading Result blocks the UI thread until the disable call finishes. Any
-                // exception from the call is caught below and shown together with the logged
-                // request id.
-                var results = DataStore.DisableCredential(CredentialItem);
+                // The disable call is awaited, so the UI thread stays free. Any exception from the
+                // call is caught below and shown together with the logged request id.
+                var results = await DataStore.DisableCredential(CredentialItem);
 
-                if (results.Result.Success)
+                if (results.Success)
                 {
                     // The menu closes only on success. On failure it stays open so the user can
                     // try again.
@@ -314,7 +313,7 @@ namespace Pelrevio.MyPasswordApp.Pages
                 }
                 else
                 {
-                    await ParentPage.DisplayAlert("Disabled Failed", results.Result.Message, "OK");
+                    await ParentPage.DisplayAlert("Disabled Failed", results.Message, "OK");
                 }
             }
             catch (Exception ex)

@@ -82,8 +82,9 @@ namespace Pelrevio.MyPasswordApp.Services
         public static async void SyncDatabase()
         {
             await SyncOrganizationBranding();
-            SyncCredentials();
+            // Clients first: SyncCredentials reads the stored clients.
             SyncClients();
+            SyncCredentials();
             SyncCredentialTypes();
             SyncFolders();
         }
@@ -91,21 +92,22 @@ namespace Pelrevio.MyPasswordApp.Services
         public static Task SyncDatabaseAsync()
         {
             // A fresh token source per sync run; Reset cancels whichever source is current, so a
-            // logout stops only the run started last.
-            CancelOnLogout = new CancellationTokenSource();
+            // logout stops only the run started last. The run checks its own source, so a sign-in
+            // after the logout does not let it go on.
+            CancellationTokenSource cancelOnLogout = CancelOnLogout = new CancellationTokenSource();
 
             // The token passed to Task.Run only prevents the delegate from starting; once running,
             // cancellation is noticed only at the explicit checks between steps.
             return Task.Run(async () =>
             {
-                if (CancelOnLogout.IsCancellationRequested)
+                if (cancelOnLogout.IsCancellationRequested)
                     return;
 
                 await SyncOrganizationBranding();
 
                 // Each check wipes the local database when a logout arrived mid-sync, so data
                 // written by the step just finished is not left behind.
-                if (CancelOnLogout.IsCancellationRequested)
+                if (cancelOnLogout.IsCancellationRequested)
                 {
                     ResetDataStore();
                     return;
@@ -116,7 +118,7 @@ namespace Pelrevio.MyPasswordApp.Services
                 SyncClients();
                 _isClientLoaded = true;
 
-                if (CancelOnLogout.IsCancellationRequested)
+                if (cancelOnLogout.IsCancellationRequested)
                 {
                     ResetDataStore();
                     return;
@@ -124,42 +126,42 @@ namespace Pelrevio.MyPasswordApp.Services
 
                 SyncCredentials();
                 _isVaultLoaded = true;
-                if (CancelOnLogout.IsCancellationRequested)
+                if (cancelOnLogout.IsCancellationRequested)
                 {
                     ResetDataStore();
                     return;
                 }
 
                 SyncCredentialTypes();
-                if (CancelOnLogout.IsCancellationRequested)
+                if (cancelOnLogout.IsCancellationRequested)
                 {
                     ResetDataStore();
                     return;
                 }
 
                 SyncFolders();
-                if (CancelOnLogout.IsCancellationRequested)
+                if (cancelOnLogout.IsCancellationRequested)
                 {
                     ResetDataStore();
                     return;
                 }
 
                 SyncPermissions();
-                if (CancelOnLogout.IsCancellationRequested)
+                if (cancelOnLogout.IsCancellationRequested)
                 {
                     ResetDataStore();
                     return;
                 }
 
                 SyncAutofillAssociations();
-                if (CancelOnLogout.IsCancellationRequested)
+                if (cancelOnLogout.IsCancellationRequested)
                 {
                     ResetDataStore();
                     return;
                 }
 
                 RealmDBFactory.GetInstance().All<Credential>().Count();
-            }, CancelOnLogout.Token);
+            }, cancelOnLogout.Token);
         }
 
 
@@ -169,12 +171,14 @@ namespace Pelrevio.MyPasswordApp.Services
 
             List<List<Credential>> allPasswords = ApiAdapter.GetListOfClientWithPasswords();
 
-            // Retries up to 10 more times while the API returns null. If all attempts fail,
-            // allPasswords stays null and the foreach below throws.
+            // Retries up to 10 more times while the API returns null. If all attempts fail, the
+            // stored credentials are left as they are.
             for (int tries = 0; tries < 10 && allPasswords == null; tries++)
             {
                 allPasswords = ApiAdapter.GetListOfClientWithPasswords();
             }
+            if (allPasswords == null)
+                return;
 
             ConcurrentBag<Credential> updatedAndAddedCredentials = new ConcurrentBag<Credential>();
 
@@ -218,8 +222,8 @@ namespace Pelrevio.MyPasswordApp.Services
             });
 
             var credentialRealmDBList = realmDB.All<Credential>().ToList();
-            // Removal runs only when the counts differ. If one item was deleted and another added,
-            // the counts match and the stale item stays stored.
+            // The stored list is read after the upsert, so it holds more items than the server's
+            // list exactly when some stored item is no longer on the server.
             if (credentialRealmDBList.Count != updatedAndAddedCredentials.Count)
             {
                 RemoveDeletedItems(realmDB, credentialRealmDBList, updatedAndAddedCredentials.ToList());
