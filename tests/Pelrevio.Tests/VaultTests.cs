@@ -177,6 +177,9 @@ namespace Pelrevio.Tests
                 return 0;
             });
             Assert.DoesNotMatch("\n\"Finance\"\n", phone.Do("tap #btnEdit", "back"));
+
+            string search = Number(phone.Do("back", "back", "tap #btnSearch"), "search \"\"");
+            Assert.Contains("== Credential Details ==", phone.Do("type " + search + " Online", "enter " + search, "tap Online Bank"));
         }
 
         [Fact]
