@@ -44,6 +44,17 @@ namespace Pelrevio.Tests
             Assert.DoesNotContain("Online Bank", screen);
         }
 
+        [Theory]
+        [InlineData(Site + " password", "\"Microsoft 365 Admin admin@acme.example\": password \"M365-Adm!n-77\"")]
+        [InlineData("fill com.microsoft", "\"Microsoft 365 Admin admin@acme.example\": username \"admin@acme.example\", password \"M365-Adm!n-77\"")]
+        public void AFormWithoutAUsernameFieldOrFromATwoPartPackageGetsItsCredentials(string form, string suggestion)
+        {
+            SignIn();
+            Autofill.HasEnabledAutofillServices = true;
+
+            Assert.Contains(suggestion, phone.Do(form));
+        }
+
         [Fact]
         public void ThePickerBehindTheUnlockFillsTheChoiceAndTheNextRequestSuggestsIt()
         {

@@ -164,6 +164,11 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
             catch (Exception)
             {
                 //This happens if the autofill is still there even when the app is closed
+                if (PasswordAutofillIDS?.Any() != true && UsernameNode == null)
+                {
+                    callback.OnSuccess(null);
+                    return;
+                }
                 var fillResponseBuilder = new FillResponse.Builder();
                 var lockedApplicationDataSet = CreateCallToActionDataSet(PasswordAutofillIDS, UsernameNode, VAULT_IS_LOCKED, CurrentURL);
                 fillResponseBuilder.AddDataset(lockedApplicationDataSet);
@@ -176,7 +181,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
             Intent intent = new Intent(this, typeof(MainActivity));
             intent.PutExtra("SelectingPasswordForAutoSelect", true);
             intent.PutExtra("AutofillDomain", AutofillHelper.GetRootDomain(CurrentURL));
-            intent.PutExtra("AutofillTags", CurrentTags.ToArray());
+            intent.PutExtra("AutofillTags", CurrentTags?.ToArray());
             intent.PutExtra("IsNewAutofillSession", true);
             intent.AddFlags(ActivityFlags.NoHistory);
 
@@ -205,8 +210,11 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
             var remoteViewDataSet = new RemoteViews(PackageName, Resource.Layout.autofill_with_password);
             remoteViewDataSet.SetTextViewText(Resource.Id.app_name, associatedCredential.Description);
             remoteViewDataSet.SetTextViewText(Resource.Id.entry_username, associatedCredential.Username);
-            var dataSetBuilder = new Dataset.Builder(remoteViewDataSet)
-                        .SetValue(usernameNode, AutofillValue.ForText(associatedCredential.Username));
+            var dataSetBuilder = new Dataset.Builder(remoteViewDataSet);
+            if (usernameNode != null)
+            {
+                dataSetBuilder.SetValue(usernameNode, AutofillValue.ForText(associatedCredential.Username));
+            }
 
             var password = MyPasswordApp.Services.DataStore.GetPasswordNonAsync(associatedCredential);
 
@@ -222,9 +230,15 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
         {
             var callToActionDataset = new RemoteViews(PackageName, Resource.Layout.autofill_item);
             callToActionDataset.SetTextViewText(Resource.Id.entry_username, associatedCredential.Key);
-            var dataSetBuilder = new Dataset.Builder(callToActionDataset)
-                        .SetValue(usernameNode, AutofillValue.ForText(associatedCredential.Key))
-                        .SetValue(passwordNodes[0], AutofillValue.ForText(associatedCredential.Value));
+            var dataSetBuilder = new Dataset.Builder(callToActionDataset);
+            if (usernameNode != null)
+            {
+                dataSetBuilder.SetValue(usernameNode, AutofillValue.ForText(associatedCredential.Key));
+            }
+            if (passwordNodes?.Count > 0)
+            {
+                dataSetBuilder.SetValue(passwordNodes[0], AutofillValue.ForText(associatedCredential.Value));
+            }
 
             PendingIntent pendingIntent = CreateAutofillPageIntent();
             dataSetBuilder.SetAuthentication(pendingIntent.IntentSender);
@@ -303,7 +317,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
             var nodeIdEntry = node.IdEntry?.ToLower() ?? "";
             var isUserName = UsernameHints.Any(n => nodeHint.Contains(n.ToLower()) || nodeIdEntry.Contains(n.ToLower()));
 
-            if (node.HtmlInfo != null)
+            if (node.HtmlInfo?.Attributes != null)
             {
                 foreach (var attribute in node.HtmlInfo.Attributes)
                 {
@@ -328,7 +342,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
                 || node.IdEntry?.ToLower().Contains(n.ToLower()) == true;
             });
 
-            if (node.HtmlInfo != null)
+            if (node.HtmlInfo?.Attributes != null)
             {
                 foreach (var attribute in node.HtmlInfo.Attributes)
                 {
@@ -378,7 +392,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
         {
             var name = GetAppName(structure.ActivityComponent.PackageName, context);
             var packageInfo = structure.ActivityComponent.PackageName.Split('.');
-            var packageName = $"{packageInfo[2]}.{packageInfo[0]}";
+            var packageName = $"{packageInfo[Math.Min(2, packageInfo.Length - 1)]}.{packageInfo[0]}";
 
             var domain = viewNodes.Where(n => n.IdEntry == "url_bar" || !string.IsNullOrEmpty(n.WebDomain)).FirstOrDefault()?.WebDomain;
 
@@ -398,9 +412,9 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
             {
                 var name = GetAppName(structure.ActivityComponent.PackageName, context);
                 var packageInfo = structure.ActivityComponent.PackageName.Split('.');
-                var packageName = $"{packageInfo[2]}.{packageInfo[0]}";
+                var packageName = $"{packageInfo[Math.Min(2, packageInfo.Length - 1)]}.{packageInfo[0]}";
 
-                tags = new List<string> { name?.ToLower().Replace(" ", string.Empty), packageName, packageInfo[1], packageInfo[2] };
+                tags = new List<string> { name?.ToLower().Replace(" ", string.Empty), packageName, packageInfo[1], packageInfo[Math.Min(2, packageInfo.Length - 1)] };
             }
             else
             {
