@@ -115,6 +115,8 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
                     }
 
                     var tasks = new List<Task>();
+                    var passwordAutofillIds = PasswordAutofillIDS;
+                    var usernameNode = UsernameNode;
                     foreach(var credential in matchedCredentials)
                     {
                         var passwordId = credential.Id; 
@@ -123,10 +125,13 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
                             try
                             {
                                 var cred = RealmDBFactory.GetInstance().All<Credential>().FirstOrDefault(x => x.Id == passwordId);
-                                var datasetBuilder = CreateAutoFillDataSetBuilder(PasswordAutofillIDS, UsernameNode, cred);
+                                var datasetBuilder = CreateAutoFillDataSetBuilder(passwordAutofillIds, usernameNode, cred);
                                 if(datasetBuilder != null)
                                 {
-                                    fillResponseBuilder.AddDataset(datasetBuilder.Build());
+                                    lock (fillResponseBuilder)
+                                    {
+                                        fillResponseBuilder.AddDataset(datasetBuilder.Build());
+                                    }
                                 }
                             }
                             catch(Exception ex)
