@@ -130,7 +130,7 @@ namespace Pelrevio.Tests
             TurnLegacyAutofillOn();
             Autofill.HasEnabledAutofillServices = true;
 
-            Assert.Contains("(autofill: Pelrevio did not answer)", phone.Do("fill org.mozilla.firefox admin.microsoft.com"));
+            Assert.Contains("(autofill: Pelrevio has no suggestions)", phone.Do("fill org.mozilla.firefox admin.microsoft.com"));
             Assert.Contains("Microsoft 365 Admin", phone.Do(Site));
             Assert.DoesNotContain("over the screen", phone.Do("browse com.android.chrome https://admin.microsoft.com/login", "tap password"));
         }

@@ -85,6 +85,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
 
                 if (!isApp && AppSettings.OldAutofillActive && !AutofillHelper.NewAutofillCompatibleBrowsers.Contains(structure.ActivityComponent.PackageName))
                 {
+                    callback.OnSuccess(null);
                     return;
                 }
 
