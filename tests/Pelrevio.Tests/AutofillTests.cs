@@ -1,3 +1,6 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Android.Views.Autofill;
 using Pelrevio.MyPasswordApp;
 using Xunit;
@@ -108,6 +111,18 @@ namespace Pelrevio.Tests
             Assert.Contains("username \"admin@acme.example\"", screen);
             Assert.Contains("password \"M365-Adm!n-77\"", screen);
             Assert.DoesNotContain("over the screen", screen);
+        }
+
+        [Fact]
+        public void RefocusingThePasswordFieldHalfAMinuteLaterLeavesOneOverlayThatCloses()
+        {
+            SignIn();
+            TurnLegacyAutofillOn();
+            phone.Do("browse org.mozilla.firefox https://admin.microsoft.com/login", "tap password");
+            Thread.Sleep(TimeSpan.FromSeconds(31));
+
+            Assert.Single(Regex.Matches(phone.Do("tap password"), "over the screen"));
+            Assert.DoesNotContain("over the screen", phone.Do("tap Microsoft 365 Admin"));
         }
 
         [Fact]

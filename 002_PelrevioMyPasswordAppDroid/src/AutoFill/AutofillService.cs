@@ -113,7 +113,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
 
                 // Browsers not in the table, or ones the system autofill service handles, get no
                 // overlay; any overlay left from an earlier browser is removed here.
-                if (!this.BrowserURLBars.ContainsKey(rootInActiveWindow.PackageName) || AutofillHelper.NewAutofillCompatibleBrowsers.Contains(rootInActiveWindow.PackageName))
+                if (rootInActiveWindow != null && (!this.BrowserURLBars.ContainsKey(rootInActiveWindow.PackageName) || AutofillHelper.NewAutofillCompatibleBrowsers.Contains(rootInActiveWindow.PackageName)))
                 {
                     if (this.OldAutofillPage != null)
                     {
@@ -161,6 +161,11 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
                             // compare against it to decide whether the overlay still belongs to
                             // the page.
                             URL = AutofillHelper.GetRootDomain(urlInfo.Text);
+                            if (OldAutofillPage != null)
+                            {
+                                windowManager.RemoveViewImmediate(OldAutofillPage);
+                                OldAutofillPage = null;
+                            }
                             SetupAutofillSuggestionViewOverlay(passwordEntryRect);
                         }
 
