@@ -79,13 +79,16 @@ namespace Android.Views.Accessibility
 
         public bool PerformAction(Action action) => PerformAction(action, null);
 
-        /// <summary>SetText replaces an editable node's text with the argument's; ClearFocus clears its input focus.</summary>
+        /// <summary>SetText replaces an editable node's text with the argument's; Focus gives it input focus, ClearFocus clears it.</summary>
         public bool PerformAction(Action action, Bundle arguments)
         {
             switch (action)
             {
                 case Action.SetText when Editable:
                     Text = arguments?.GetString(ActionArgumentSetTextCharsequence);
+                    return true;
+                case Action.Focus when Editable:
+                    Focused = true;
                     return true;
                 case Action.ClearFocus when Focused:
                     Focused = false;
@@ -105,6 +108,7 @@ namespace Android.Views.Accessibility
 
     public enum Action
     {
+        Focus = 0x1,
         ClearFocus = 0x2,
         SetText = 0x200000,
     }

@@ -276,7 +276,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
                 node.PerformAction(Android.Views.Accessibility.Action.SetText, args);
                 // Focus is set only after the text is written, so the field ends up showing the
                 // filled value.
-                node.Focused = true;
+                node.PerformAction(Android.Views.Accessibility.Action.Focus);
             }
             catch (Exception)
             {

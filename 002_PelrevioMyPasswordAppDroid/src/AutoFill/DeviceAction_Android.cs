@@ -116,6 +116,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
             catch (System.Exception ex)
             {
                 Logger.WriteLog("Error when trying to autofill on Android", ex);
+                (Forms.Context as Activity)?.Finish();
             }
         }
 
