@@ -1,3 +1,6 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Threading;
 using Android.Views.Autofill;
 using Pelrevio.MyPasswordApp;
 using Xunit;
@@ -42,6 +45,17 @@ namespace Pelrevio.Tests
             Assert.Contains("\"Autofill with Pelrevio\" (opens Pelrevio)", screen);
             Assert.Contains("\"Microsoft 365 Admin admin@acme.example\": username \"admin@acme.example\", password \"M365-Adm!n-77\"", screen);
             Assert.DoesNotContain("Online Bank", screen);
+        }
+
+        [Theory]
+        [InlineData(Site + " password", "\"Microsoft 365 Admin admin@acme.example\": password \"M365-Adm!n-77\"")]
+        [InlineData("fill com.microsoft", "\"Microsoft 365 Admin admin@acme.example\": username \"admin@acme.example\", password \"M365-Adm!n-77\"")]
+        public void AFormWithoutAUsernameFieldOrFromATwoPartPackageGetsItsCredentials(string form, string suggestion)
+        {
+            SignIn();
+            Autofill.HasEnabledAutofillServices = true;
+
+            Assert.Contains(suggestion, phone.Do(form));
         }
 
         [Fact]
@@ -100,6 +114,18 @@ namespace Pelrevio.Tests
         }
 
         [Fact]
+        public void RefocusingThePasswordFieldHalfAMinuteLaterLeavesOneOverlayThatCloses()
+        {
+            SignIn();
+            TurnLegacyAutofillOn();
+            phone.Do("browse org.mozilla.firefox https://admin.microsoft.com/login", "tap password");
+            Thread.Sleep(TimeSpan.FromSeconds(31));
+
+            Assert.Single(Regex.Matches(phone.Do("tap password"), "over the screen"));
+            Assert.DoesNotContain("over the screen", phone.Do("tap Microsoft 365 Admin"));
+        }
+
+        [Fact]
         public void TheOverlaysListButtonOpensThePickerAndItsChoiceIsFilledOnReturn()
         {
             SignIn();
@@ -119,7 +145,7 @@ namespace Pelrevio.Tests
             TurnLegacyAutofillOn();
             Autofill.HasEnabledAutofillServices = true;
 
-            Assert.Contains("(autofill: Pelrevio did not answer)", phone.Do("fill org.mozilla.firefox admin.microsoft.com"));
+            Assert.Contains("(autofill: Pelrevio has no suggestions)", phone.Do("fill org.mozilla.firefox admin.microsoft.com"));
             Assert.Contains("Microsoft 365 Admin", phone.Do(Site));
             Assert.DoesNotContain("over the screen", phone.Do("browse com.android.chrome https://admin.microsoft.com/login", "tap password"));
         }
