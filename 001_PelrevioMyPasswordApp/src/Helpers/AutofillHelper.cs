@@ -120,7 +120,7 @@ namespace Pelrevio.MyPasswordApp.Helpers
             {
                 realmDB.Write(() =>
                 {
-                    long autofillAssociationUniqueId = associatedAutofillCreds.LastOrDefault()?.Id ?? -1;
+                    long autofillAssociationUniqueId = associatedAutofillCreds.OrderBy(x => x.Id).LastOrDefault()?.Id ?? -1;
 
                     long newUniqueId = 1;
                     if (autofillAssociationUniqueId != -1)

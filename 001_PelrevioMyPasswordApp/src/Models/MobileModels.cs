@@ -94,15 +94,15 @@ namespace Pelrevio.MyPasswordApp.Models
         /// <summary>
         /// Setting this copies the nested client's id and name into the persisted Client_Id and
         /// Client_Name, so those stay filled after the ignored object is dropped. A null value
-        /// throws here, because value.id is read without a check.
+        /// leaves no client: a zero Client_Id and no Client_Name.
         /// </summary>
         [JsonProperty("client"), Realms.Ignored]
         public PasswordListClient client {
             get { return _client; }
             set {
                 _client = value;
-                Client_Id = value.id;
-                Client_Name = value.name;
+                Client_Id = value?.id ?? 0;
+                Client_Name = value?.name;
             }
         }
         private PasswordListClient _client;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Security.Cryptography;
 
 namespace Pelrevio.MyPasswordApp.Services
 {
@@ -33,34 +34,34 @@ namespace Pelrevio.MyPasswordApp.Services
             "0123456789",                   // digits
             "!@$?_-"                        // non-alphanumeric
             };
-            Random rand = new Random(Environment.TickCount);
+            Func<int, int, int> next = (min, max) => max > min ? RandomNumberGenerator.GetInt32(min, max) : min;
             List<char> chars = new List<char>();
 
             if (opts.RequireUppercase)
-                chars.Insert(rand.Next(0, chars.Count),
-                    randomChars[0][rand.Next(0, randomChars[0].Length)]);
+                chars.Insert(next(0, chars.Count),
+                    randomChars[0][next(0, randomChars[0].Length)]);
 
             if (opts.RequireLowercase)
-                chars.Insert(rand.Next(0, chars.Count),
-                    randomChars[1][rand.Next(0, randomChars[1].Length)]);
+                chars.Insert(next(0, chars.Count),
+                    randomChars[1][next(0, randomChars[1].Length)]);
 
             if (opts.RequireDigit)
-                chars.Insert(rand.Next(0, chars.Count),
-                    randomChars[2][rand.Next(0, randomChars[2].Length)]);
+                chars.Insert(next(0, chars.Count),
+                    randomChars[2][next(0, randomChars[2].Length)]);
 
             if (opts.RequireNonAlphanumeric)
-                chars.Insert(rand.Next(0, chars.Count),
-                    randomChars[3][rand.Next(0, randomChars[3].Length)]);
+                chars.Insert(next(0, chars.Count),
+                    randomChars[3][next(0, randomChars[3].Length)]);
 
             for (int i = chars.Count; i < opts.RequiredLength
                 || chars.Distinct().Count() < opts.RequiredUniqueChars; i++)
             {
-                string rcs = randomChars[rand.Next(0, randomChars.Length)];
-                chars.Insert(rand.Next(0, chars.Count),
-                    rcs[rand.Next(0, rcs.Length)]);
+                string rcs = randomChars[next(0, randomChars.Length)];
+                chars.Insert(next(0, chars.Count),
+                    rcs[next(0, rcs.Length)]);
             }
 
-            return "";
+            return new string(chars.ToArray());
         }
     }
 }
