@@ -80,7 +80,7 @@ namespace Pelrevio.MyPasswordApp.Pages
                 }
                 else
                 {
-                    btnSave.IsVisible = !btnSave.IsVisible;
+                    btnSave.IsVisible = true;
 
                     lblStatus.Text = returnResults.Message;
                     lblStatus.IsVisible = true;

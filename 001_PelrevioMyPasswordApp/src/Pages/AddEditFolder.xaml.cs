@@ -126,7 +126,7 @@ namespace Pelrevio.MyPasswordApp.Pages
 				}
 				else
 				{
-					btnSave.IsVisible = !btnSave.IsVisible;
+					btnSave.IsVisible = true;
 					lblStatus.Text = returnResults.Message;
 					lblStatus.IsVisible = true;
 				}

@@ -176,9 +176,9 @@ namespace Pelrevio.MyPasswordApp.Pages
         private void CreateCredential()
         {
             var clients = realmDB.All<Client>();
-            // The ?? binds tighter than ?:, so the fallback to the first client applies only when
-            // MyVaultAccess is false. With no clients at all, First throws.
-            var client = PermissionStore.MyVaultAccess ? clients.FirstOrDefault(x => x.IsVault && !x.Is_Company_Vault) : clients.FirstOrDefault(x => !x.IsVault && x.Is_Company_Vault) ?? clients.First();
+            // The fallback to the first client applies to both branches. With no clients at all,
+            // First throws.
+            var client = (PermissionStore.MyVaultAccess ? clients.FirstOrDefault(x => x.IsVault && !x.Is_Company_Vault) : clients.FirstOrDefault(x => !x.IsVault && x.Is_Company_Vault)) ?? clients.First();
             var credential = new Credential() { Client_Id = client.Id };
             var page = new AddEditCredential(credential);
             Navigation.PushAsync(page);

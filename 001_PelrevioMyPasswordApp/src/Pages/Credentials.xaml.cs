@@ -41,6 +41,8 @@ namespace Pelrevio.MyPasswordApp.Pages
 
         SlideUpMenuCredential slideMenu;
 
+        List<IDisposable> dbTokens = new List<IDisposable>();
+
         public Credentials()
         {
             InitializeComponent();
@@ -83,46 +85,56 @@ namespace Pelrevio.MyPasswordApp.Pages
             // Every change to credentials, clients, folders or permissions rebuilds the whole
             // list. The first callback, which comes with null changes, is skipped because the
             // constructors already load the list.
-            dbCredentials.SubscribeForNotifications((sender, changes, error) =>
+            dbTokens.Add(dbCredentials.SubscribeForNotifications((sender, changes, error) =>
             {
                 if (changes == null)
                     return;
 
                 UpdateFromDB();
-            });
+            }));
 
             //Listen to the DB for any change in the clients
             var dbClients = realmClient.All<Client>();
-            dbClients.SubscribeForNotifications((sender, changes, error) =>
+            dbTokens.Add(dbClients.SubscribeForNotifications((sender, changes, error) =>
             {
                 if (changes == null)
                     return;
 
                 UpdateFromDB();
-            });
+            }));
 
             //Listen to the DB for any change in the folders
             var dbFolders = realmClient.All<Folder>();
-            dbFolders.SubscribeForNotifications((sender, changes, error) =>
+            dbTokens.Add(dbFolders.SubscribeForNotifications((sender, changes, error) =>
             {
                 if (changes == null)
                     return;
 
                 UpdateFromDB();
-            });
+            }));
 
             //Listen to the DB for any change in the permissions
             var dbPermissions = realmClient.All<Permission>();
-            dbPermissions.SubscribeForNotifications((sender, changes, error) =>
+            dbTokens.Add(dbPermissions.SubscribeForNotifications((sender, changes, error) =>
             {
                 if (changes == null)
                     return;
 
                 UpdateFromDB();
-            });
+            }));
 
             // ResetPage unsubscribes this handler again, so one reset runs it only once per page.
             DataStore.OnReset += DataStore_OnReset;
+        }
+
+        /// <summary>
+        /// A page taken off its navigation stack is gone, so its DB listeners are disposed with it.
+        /// </summary>
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            if (Parent == null)
+                dbTokens.ForEach(x => x.Dispose());
         }
 
         /// <summary>
@@ -520,9 +532,8 @@ namespace Pelrevio.MyPasswordApp.Pages
                 }
                 else
                 {
-                    // This reads CredentialItem for every item, including folders, so it assumes
-                    // each loaded item has a CredentialItem.
-                    var results = CredentialFolderListView.Where(x => (x.Description != null && x.Description.ToLower().Contains(searchText)) || (x.CredentialItem.Username != null && x.CredentialItem.Username.ToLower().Contains(searchText)));
+                    // A folder item has no CredentialItem, so only its description is matched.
+                    var results = CredentialFolderListView.Where(x => (x.Description != null && x.Description.ToLower().Contains(searchText)) || (x.CredentialItem?.Username != null && x.CredentialItem.Username.ToLower().Contains(searchText)));
                     CredentialView.ItemsSource = results.OrderBy(x => x.SortOrder).ThenBy(x => x.Description);
                 }
             }
