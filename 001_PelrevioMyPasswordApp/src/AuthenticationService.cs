@@ -49,7 +49,8 @@ namespace Pelrevio.MyPasswordApp
         public static Task<bool> Authenticate()
         {
             // Replaced on every call, so a scan or PIN dialog from an earlier call will complete
-            // this newer task.
+            // this newer task; the earlier caller gets false rather than waiting forever.
+            task?.TrySetResult(false);
             task = new TaskCompletionSource<bool>();
 
             if (!IsAuthenticated)
@@ -126,8 +127,10 @@ namespace Pelrevio.MyPasswordApp
             catch (Exception e)
             {
                 IsAuthenticated = false;
-                // On exception the task is not completed, so whoever awaits Authenticate keeps
-                // waiting.
+                // No system dialog is left showing, so the mark is cleared at once.
+                App.SystemDialog = false;
+                // On exception the task completes as not authenticated.
+                task.TrySetResult(false);
                 Logger.WriteLog("Failed to authenticate on local finger authentication", e);
             }
 

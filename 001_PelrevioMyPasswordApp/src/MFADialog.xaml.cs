@@ -17,6 +17,8 @@ namespace Pelrevio.MyPasswordApp
         Models.UserLogin UserLogin;
         bool _checkingTFA = false;
         string mfaMethod;
+        // Set when the user backs out of the page, which ends the magic link polling.
+        volatile bool magicLinkStopped = false;
 
         public long LogoId
         {
@@ -147,22 +149,32 @@ namespace Pelrevio.MyPasswordApp
         {
             bool magicLinkClick = false;
 
-            await Task.Run(async () => {
-                float ellapsedTime = 0;
-                do
-                {
-                    // ellapsedTime counts seconds in steps of 10, so the cap of 1000000 allows up
-                    // to 100000 polls unless the link is clicked first.
-                    await Task.Delay(10000);//wait 10 seconds
-                    ellapsedTime += 10;
-                    // An empty code asks the server whether the magic link has been clicked; true
-                    // ends the loop.
-                    magicLinkClick = DataStore.MFAChallenge("");
-                    
-                } while (!magicLinkClick && ellapsedTime < 1000000);
+            try
+            {
+                await Task.Run(async () => {
+                    float ellapsedTime = 0;
+                    do
+                    {
+                        // ellapsedTime counts seconds in steps of 10, so the cap of 1000000 allows up
+                        // to 100000 polls unless the link is clicked or the user backs out first.
+                        await Task.Delay(10000);//wait 10 seconds
+                        ellapsedTime += 10;
+                        // An empty code asks the server whether the magic link has been clicked; true
+                        // ends the loop.
+                        magicLinkClick = !magicLinkStopped && DataStore.MFAChallenge("");
+                        
+                    } while (!magicLinkClick && ellapsedTime < 1000000 && !magicLinkStopped);
 
-            });
+                });
+            }
+            catch (Exception ex)
+            {
+                Logger.WriteLog("Failed to check the magic link", ex);
+            }
 
+            // A user who backed out of the page is neither logged in nor told of a failure.
+            if (magicLinkStopped)
+                return;
 
             // Read only after the polling task finishes, so it holds the last poll's answer.
             if (magicLinkClick)
@@ -259,12 +271,14 @@ namespace Pelrevio.MyPasswordApp
         {
             AuthenticationService.IsAuthenticated = false;
             AppSettings.LoggedIn = false;
+            magicLinkStopped = true;
 
             if (MFATaskSource != null)
             {
                 // A page built with a TaskCompletionSource was shown modally, so it closes itself
-                // first.
+                // first; the awaiting caller gets no code.
                 await Application.Current.MainPage.Navigation.PopModalAsync();
+                MFATaskSource.TrySetResult(null);
             }
 
             // With no modal left the login screen becomes the root; otherwise every remaining
@@ -295,10 +309,12 @@ namespace Pelrevio.MyPasswordApp
         {
             AuthenticationService.IsAuthenticated = false;
             AppSettings.LoggedIn = false;
+            magicLinkStopped = true;
 
             if (MFATaskSource != null)
             {
                 Application.Current.MainPage.Navigation.PopModalAsync();
+                MFATaskSource.TrySetResult(null);
             }
 
             if (Application.Current.MainPage.Navigation.ModalStack.Count == 0)

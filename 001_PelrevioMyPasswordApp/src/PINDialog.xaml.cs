@@ -122,15 +122,18 @@ namespace Pelrevio.MyPasswordApp
             {
                 await Application.Current.MainPage.Navigation.PopModalAsync();
             }
-
-            if (TaskSource != null)
+            else if (TaskSource != null)
             {
                 await Application.Current.MainPage.Navigation.PopModalAsync();
             }
-
-            if (Navigation.ModalStack.Count > 0)
+            else if (Navigation.ModalStack.Count > 0)
             {
                 await Navigation.PopModalAsync();
+            }
+
+            if (TaskSource != null)
+            {
+                TaskSource.TrySetResult(false);
             }
         }
 

@@ -241,13 +241,14 @@ namespace Pelrevio.MyPasswordApp.Pages
                     return;
                 }
 
-                LoginHelper.Login(LoginUserItem, cbxRememberMe.IsToggled, null);
+                await LoginHelper.Login(LoginUserItem, cbxRememberMe.IsToggled, null);
             }
             catch (Exception)
             {
-                // The modal is popped before the alert is shown, so a failure while logging in
-                // closes this dialog.
-                await Navigation.PopModalAsync();
+                // A modal still open (the loading page) is popped before the alert is shown; this
+                // dialog may be the root page with no modal open.
+                if (Navigation.ModalStack.Count > 0)
+                    await Navigation.PopModalAsync();
                 await DisplayAlert("Failed to authenticate", String.Empty, "OK");
             }
         }

@@ -31,10 +31,11 @@ namespace Pelrevio.MyPasswordApp.Pages {
                 // A new object is built from the entry's text rather than the bound
                 // BindingContext. Username is a fixed value.
                 UserLogin userLogin = new UserLogin() { Country = selectedCountry, Datacenter = dataCenter, Passphrase = tbxPassphrase.Text, Username = "placeholder" };
-                LoginHelper.Login(userLogin, cbxRememberMe.IsToggled, ssoCode);
+                await LoginHelper.Login(userLogin, cbxRememberMe.IsToggled, ssoCode);
             }
             catch (Exception) {
-                await Navigation.PopModalAsync();
+                if (Navigation.ModalStack.Count > 0)
+                    await Navigation.PopModalAsync();
                 await DisplayAlert("Failed to authenticate", "", "OK");
             }
         }

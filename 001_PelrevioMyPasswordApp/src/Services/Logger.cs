@@ -90,9 +90,9 @@ namespace Pelrevio.MyPasswordApp.Services
             catch (Exception)
             {
                 var logString = JsonConvert.SerializeObject(logEvent);
-                //So we failed to log to the selected datacenter, force it to us and try again
-                DataStore.LoginInfo = new Models.UserLogin { Datacenter = "us.vaultservice.example", Username = "Unknown User" };
-                DataStore.CurrentAPIAdapter.Log("error", logEvent.Message, logString, ppRequestID);
+                //So we failed to log to the selected datacenter, force it to us and try again, keeping the user's own login
+                var fallbackAdapter = new APIAdapter(new Models.UserLogin { Datacenter = "us.vaultservice.example", Username = "Unknown User" });
+                fallbackAdapter.Log("error", logEvent.Message, logString, ppRequestID);
             }
         }
     }
