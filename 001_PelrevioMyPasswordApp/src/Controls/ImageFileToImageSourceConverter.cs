@@ -24,9 +24,9 @@ namespace Pelrevio.MyPasswordApp.Controls
             {
                 // FirstOrDefault yields null when no Logo has the stored id.
                 var logo = RealmDBFactory.GetInstance().All<Logo>().Where(x => x.Id == AppSettings.LogoId).FirstOrDefault();
-                var logoStream = new MemoryStream(logo.LogoByteArray);
-                // One stream is created here and returned by every call of the factory.
-                var source = ImageSource.FromStream(() => { return logoStream;});
+                var logoBytes = logo.LogoByteArray;
+                // Every call of the factory gets a new stream over the logo's bytes.
+                var source = ImageSource.FromStream(() => { return new MemoryStream(logoBytes);});
                 return source;
             }
         }

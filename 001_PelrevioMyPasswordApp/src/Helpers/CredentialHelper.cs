@@ -32,15 +32,16 @@ namespace Pelrevio.MyPasswordApp.Helpers
             }
             catch(UriFormatException)
             {
-                //If the url does not have http/https on, add it and try again
-                RealmDBFactory.GetInstance().Write(() => 
-                {
-                    CredentialItem.URL = "http://" + CredentialItem.URL;
-                });
+                //If the url does not have http/https on, add it and try again; only a URL that launches is stored
+                string url = "http://" + CredentialItem.URL;
 
                 try
                 {
-                    Device.OpenUri(new Uri(CredentialItem.URL));
+                    Device.OpenUri(new Uri(url));
+                    RealmDBFactory.GetInstance().Write(() => 
+                    {
+                        CredentialItem.URL = url;
+                    });
                 }
                 catch (Exception e)
                 {

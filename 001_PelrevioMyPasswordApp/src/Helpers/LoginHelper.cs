@@ -76,6 +76,7 @@ namespace Pelrevio.MyPasswordApp.Helpers
             }
             catch (System.Exception e) // some api error occurred
             {
+                AppSettings.LoggedIn = false;
                 await Application.Current.MainPage.Navigation.PopModalAsync();
                 await Application.Current.MainPage.DisplayAlert("Failed to authenticate", "", "OK");
                 return false;

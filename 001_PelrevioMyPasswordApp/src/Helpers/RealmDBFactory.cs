@@ -87,13 +87,15 @@ namespace Pelrevio.MyPasswordApp.Helpers
             var dbFactory = new RealmDBFactory();
             RealmDBConfig.EncryptionKey = RealmDBEncryptionKey;
             var realmDB = Realm.GetInstance(RealmDBConfig);
-            var transaction = realmDB.BeginWrite();
-            realmDB.RemoveAll<Credential>();
-            realmDB.RemoveAll<Client>();
-            realmDB.RemoveAll<Folder>();
-            realmDB.RemoveAll<CredentialType>();
-            realmDB.RemoveAll<AutofillAssociation>();
-            transaction.Commit();
+            using (var transaction = realmDB.BeginWrite())
+            {
+                realmDB.RemoveAll<Credential>();
+                realmDB.RemoveAll<Client>();
+                realmDB.RemoveAll<Folder>();
+                realmDB.RemoveAll<CredentialType>();
+                realmDB.RemoveAll<AutofillAssociation>();
+                transaction.Commit();
+            }
         }
 
         public RealmDBFactory()

@@ -23,7 +23,7 @@ namespace Pelrevio.MyPasswordApp.Models
 
         /// <summary>
         /// Returns false without writing when the value equals the stored one by the default
-        /// comparer, true after a write.
+        /// comparer, true after a write, which runs onChanged and raises PropertyChanged.
         /// </summary>
         protected bool SetProperty<T>(ref T backingStore, T value,
             [CallerMemberName] string propertyName = "",
@@ -33,6 +33,8 @@ namespace Pelrevio.MyPasswordApp.Models
                 return false;
 
             backingStore = value;
+            onChanged?.Invoke();
+            RaisePropertyChanged(propertyName);
             return true;
         }
     }

@@ -98,7 +98,7 @@ namespace Pelrevio.MyPasswordApp.Pages
             {
                 AppSettings.IsLocalBox = false;
             }
-            Application.Current.MainPage = new SSOWebPage(redirect, redirect);
+            Application.Current.MainPage = new SSOWebPage(redirect, (string)ddlCountry.SelectedItem);
         }
 
         private void btnBack_Clicked(object sender, System.EventArgs e)
