@@ -130,5 +130,36 @@ namespace Pelrevio.Tests
         {
             Assert.Equal(expected, new CredentialHelper(new Credential()).FormatUrl(url));
         }
+
+        [Fact]
+        public void GeneratedPasswordsHaveEveryKindOfCharacterAndDiffer()
+        {
+            var passwords = Enumerable.Range(0, 5).Select(_ => PasswordGenerator.GenerateRandomPassword()).ToList();
+
+            Assert.All(passwords, p => Assert.Equal(16, p.Length));
+            Assert.All(passwords, p => Assert.True(p.Any(char.IsUpper) && p.Any(char.IsLower) && p.Any(char.IsDigit) && p.Any(c => "!@$?_-".Contains(c)), p));
+            Assert.Equal(5, passwords.Distinct().Count());
+        }
+
+        [Fact]
+        public void LinkingTakesAnIdAboveEveryStoredLink()
+        {
+            Store(
+                new Credential { Id = 7, Username = "ann", URL = "https://a.test" },
+                new AutofillAssociation { Id = 2, Password_Id = 9, URL = "b.test", TimesUsed = 1 },
+                new AutofillAssociation { Id = 1, Password_Id = 9, URL = "c.test", TimesUsed = 1 });
+
+            new AutofillHelper().LinkCredentialToURL("7", "a.test");
+
+            Assert.Equal(3, RealmDBFactory.GetInstance().All<AutofillAssociation>().ToList().Single(x => x.Password_Id == 7).Id);
+        }
+
+        [Fact]
+        public void ACredentialWithANullClientDeserializesWithoutAClient()
+        {
+            var credential = Newtonsoft.Json.JsonConvert.DeserializeObject<Credential>("{\"id\":5,\"description\":\"Router\",\"client\":null}");
+
+            Assert.Equal(("Router", 0L, (string)null), (credential.Description, credential.Client_Id, credential.Client_Name));
+        }
     }
 }
