@@ -4,6 +4,10 @@ using System.Net.Http;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
 using Pelrevio.MyPasswordApp;
+using Pelrevio.MyPasswordApp.Helpers;
+using Pelrevio.MyPasswordApp.Models;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Pelrevio.Tests
@@ -358,6 +362,71 @@ namespace Pelrevio.Tests
             SignIn();
             Assert.Contains("#btnLogin", phone.Do("tap Settings", "tap Log Out"));
             Assert.False(AppSettings.LoggedIn);
+        }
+
+        // ---- Saves refused by the server, adding from Clients, folder search and closed folders ----
+
+        [Fact]
+        public void ARefusedFolderOrTypeSaveKeepsItsSaveButtonForAnotherTry()
+        {
+            SignIn();
+            string form = phone.Do("tap Company Vault", "tap #btnAdd", "answer Folder");
+            string refused = phone.Do("type " + After(form, "Folder Name:") + " Infrastructure", "tap " + Number(form, "button \"Save\""));
+            Assert.Contains("\"A folder with this name already exists here\"", refused);
+            string folder = Unique("Archive");
+            Assert.Contains(folder, phone.Do("type " + After(form, "Folder Name:") + " " + folder, "tap " + Number(refused, "button \"Save\"")));
+
+            form = phone.Do("tap #btnAdd", "answer Credential", "tap Create Type");
+            refused = phone.Do("type " + After(form, "Credential Type Name:") + " website", "tap " + Number(form, "button \"Save\""));
+            Assert.Contains("\"A credential type with this name already exists\"", refused);
+            string type = Unique("Token");
+            Assert.Contains("picker \"" + type + "\"", phone.Do("type " + After(form, "Credential Type Name:") + " " + type, "tap " + Number(refused, "button \"Save\"")));
+        }
+
+        [Fact]
+        public void AddingFromClientsWithoutAPersonalVaultOpensTheFormForAnotherVault()
+        {
+            SignIn();
+            MainLooper.Invoke(() =>
+            {
+                var realm = RealmDBFactory.GetInstance();
+                realm.Write(() => realm.Remove(realm.All<Client>().ToList().Single(x => x.IsVault && !x.Is_Company_Vault)));
+                return realm;
+            });
+
+            Assert.Contains("== Add Credential ==", phone.Do("tap Clients", "tap add.png"));
+        }
+
+        [Fact]
+        public void SearchInAFolderFindsACredentialBesideASubfolder()
+        {
+            SignIn();
+            string search = Number(phone.Do("tap Company Vault", "tap Infrastructure", "tap #btnSearch"), "search \"\"");
+
+            string found = phone.Do("type " + search + " admin", "enter " + search);
+
+            Assert.Contains("Core Switch", found);
+            Assert.DoesNotContain("Servers", found);
+        }
+
+        [Fact]
+        public void AClosedFolderPageNoLongerRebuildsItsListOnChanges()
+        {
+            SignIn();
+            phone.Do("tap Company Vault", "tap Infrastructure");
+            var folder = MainLooper.Invoke(() => ((NavigationPage)((TabbedPage)Application.Current.MainPage).CurrentPage).CurrentPage);
+            Assert.Equal("Infrastructure", folder.Title);
+            phone.Do("back");
+            var shown = MainLooper.Invoke(() => folder.FindByName<ListView>("CredentialView").ItemsSource);
+
+            MainLooper.Invoke(() =>
+            {
+                var realm = RealmDBFactory.GetInstance();
+                realm.Write(() => realm.All<Credential>().ToList().Single(x => x.Description == "Core Switch").Notes = "Moved to rack 2");
+                return realm;
+            });
+
+            Assert.Same(shown, MainLooper.Invoke(() => folder.FindByName<ListView>("CredentialView").ItemsSource));
         }
     }
 }
