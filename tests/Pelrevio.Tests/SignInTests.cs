@@ -2,8 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using Pelrevio.MyPasswordApp;
 using Pelrevio.MyPasswordApp.Helpers;
 using Pelrevio.MyPasswordApp.Models;
@@ -379,6 +382,70 @@ namespace Pelrevio.Tests
             Assert.Contains("Failed to load vaults", logs);
             Assert.Contains("no vault", logs);
             Assert.Contains("alice@acme.example", logs);
+        }
+
+        // ---- Leaving a second factor or an unlock, logs without a network ----
+
+        [Fact]
+        public void BackingOutOfTheMagicLinkPageStopsWaitingForTheLink()
+        {
+            phone.SignIn("dave@acme.example", "Dave#Vault4");
+            phone.WaitFor("magic link");
+            Assert.Contains("#btnLogin", phone.Do("tap Back"));
+
+            Approve("dave@acme.example");
+            Thread.Sleep(12000);
+
+            Assert.Contains("#btnLogin", phone.Device.Look());
+            Assert.False(AppSettings.LoggedIn);
+        }
+
+        [Fact]
+        public void BackOnAPinDialogAnswersItsWaitingCallerWithNo()
+        {
+            SignIn("alice@acme.example", "Alice#Vault1");
+            phone.Do("tap None");
+            var answer = new TaskCompletionSource<bool>();
+            MainLooper.Invoke(() => Application.Current.MainPage.Navigation.PushModalAsync(new PINDialog(answer) { IsAuthenticating = false }));
+            phone.WaitFor("Enter your PIN:");
+
+            Assert.Contains("Personal Email", phone.Do("tap Back"));
+            Assert.True(answer.Task.Wait(5000), "the PIN dialog's caller still waits");
+            Assert.False(answer.Task.Result);
+        }
+
+        [Fact]
+        public void AnotherUnlockRequestDuringAScanLeavesTheUnlockPageUsable()
+        {
+            SignIn("alice@acme.example", "Alice#Vault1", rememberMe: true);
+            UnlockWindowPassed();
+            Assert.Contains("** fingerprint:", phone.Do("tap TouchID"));
+
+            // Another screen's check asks for the unlock while the scan is open.
+            MainLooper.Invoke(() => AuthenticationService.Authenticate());
+
+            Assert.Contains("Personal Email", phone.Do("finger", "tap Authenticate"));
+        }
+
+        [Fact]
+        public void ALogThatCannotBeSentKeepsTheSignedInUser()
+        {
+            SignIn("alice@acme.example", "Alice#Vault1", rememberMe: true);
+            phone.Do("tap None");
+            var network = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
+            try
+            {
+                // The app is opened again while the phone has no network.
+                phone.Device.Start();
+                Record.Exception(() => MainLooper.Invoke(() => Pelrevio.MyPasswordApp.Services.Logger.WriteLog("Failed to load vaults", new InvalidOperationException("offline"))));
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = network;
+            }
+
+            Assert.Equal("alice@acme.example", MainLooper.Invoke(() => Pelrevio.MyPasswordApp.Services.DataStore.CurrentAPIAdapter.UserLogin.Username));
         }
     }
 }
