@@ -51,6 +51,11 @@ namespace Pelrevio.MyPasswordApp.Controls
         private CancellationTokenSource cancellation;
         private bool isTotpTimerSetup = false;
 
+        /// <summary>
+        /// Seconds until the current 30-second code window ends and the next code is due.
+        /// </summary>
+        private static int SecondsLeftInWindow => VALID_CODE_LENGTH - (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() % VALID_CODE_LENGTH);
+
         public TOTPTimer()
         {
             InitializeComponent();
@@ -101,7 +106,7 @@ namespace Pelrevio.MyPasswordApp.Controls
             {
                 // The countdown runs to the end of the current 30-second code window, so the new
                 // code is fetched when the window changes.
-                timer = VALID_CODE_LENGTH - (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() % VALID_CODE_LENGTH);
+                timer = SecondsLeftInWindow;
                 // Resetting Progress to 0 and animating to 1 replays the 30000 ms ring animation
                 // from the XAML, matching the 30-second countdown.
                 totpTimer.Progress = 0;
@@ -117,7 +122,7 @@ namespace Pelrevio.MyPasswordApp.Controls
                     // hidden, which stops it below.
                     if (timer <= 0 && grdTOTPTimer.IsVisible)
                     {
-                        timer = VALID_CODE_LENGTH - (int)(DateTimeOffset.UtcNow.ToUnixTimeSeconds() % VALID_CODE_LENGTH);
+                        timer = SecondsLeftInWindow;
                         totpTimer.Progress = 0;
                         totpTimer.AnimatedProgress = 1;
                         newCodeEvent.Invoke(this, new EventArgs());
