@@ -129,8 +129,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
                     return;
                 }
 
-                var eventTypeChanged = e.EventType;
-                switch (eventTypeChanged)
+                switch (e.EventType)
                 {
                     case EventTypes.ViewFocused:
                         // Acts only on a focused password field, and at most once per
@@ -204,7 +203,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
 
                         // -1 means no credential is waiting to be filled; OnItemClick or the main
                         // activity stores the chosen Id here.
-                        if (AppSettings.OldAutofillCredentialId != Convert.ToInt64(-1))
+                        if (AppSettings.OldAutofillCredentialId != -1)
                         {
                             var selectedCredential = RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Credential>().FirstOrDefault(x => x.Id == AppSettings.OldAutofillCredentialId);
                             if (selectedCredential != null && !string.IsNullOrEmpty(currentUrl) && currentUrl == URL)
@@ -423,13 +422,13 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
     /// </summary>
     class CustomListViewAdapter : ArrayAdapter<Credential>
     {
-        List<Credential> AutofillAssociations;
+        List<Credential> Credentials;
         Context CurrentContext;
 
         public CustomListViewAdapter(List<Credential> data, Context context)
             : base(context, Resource.Layout.list_item_credential, data.ToArray())
         {
-            AutofillAssociations = data;
+            Credentials = data;
             CurrentContext = context;
         }
 

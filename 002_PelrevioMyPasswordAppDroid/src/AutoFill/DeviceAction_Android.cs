@@ -67,11 +67,11 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
                     var presentation = new RemoteViews("com.pelrevio.ocular", Resource.Layout.list_item_credential);
                     presentation.SetTextViewText(Resource.Id.textViewCredentialUsername, credential.Username);
 
-                    var usernameOnlyDataSetBuilder = new Dataset.Builder(presentation);
+                    var dataSetBuilder = new Dataset.Builder(presentation);
 
                     if (usernameId != null)
                     {
-                        usernameOnlyDataSetBuilder.SetValue(usernameId, AutofillValue.ForText(credential.Username));
+                        dataSetBuilder.SetValue(usernameId, AutofillValue.ForText(credential.Username));
                     }
 
                     string password = DataStore.GetPasswordNonAsync(credential);
@@ -82,13 +82,13 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
                         {
                             // The same password is written to every password field, for example
                             // both fields of a confirm-password form.
-                            usernameOnlyDataSetBuilder.SetValue(password_id, AutofillValue.ForText(password));
+                            dataSetBuilder.SetValue(password_id, AutofillValue.ForText(password));
                         }
 
                         Intent intent = new Intent();
                         // The dataset is returned as the authentication result, so the system
                         // fills the fields as soon as the activity finishes.
-                        intent.PutExtra(AutofillManager.ExtraAuthenticationResult, usernameOnlyDataSetBuilder.Build());
+                        intent.PutExtra(AutofillManager.ExtraAuthenticationResult, dataSetBuilder.Build());
                         currentActivity.SetResult(Android.App.Result.Ok, intent);
                         currentActivity.Finish();
                     }
@@ -158,7 +158,7 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
 
             // The autofill framework first appears in API 26, so older devices always report it as
             // off.
-            if ((int)Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
             {
                 return false;
             }
@@ -186,26 +186,26 @@ namespace Pelrevio.MyPasswordApp.Droid.AutoFill
         {
             var realmDB = RealmDBFactory.GetInstance();
             var allCredentials = realmDB.All<Credential>();
-            var associatedCredentials = realmDB.All<Pelrevio.MyPasswordApp.Models.AutofillAssociation>();
+            var associations = realmDB.All<Pelrevio.MyPasswordApp.Models.AutofillAssociation>();
 
             realmDB.Write(() =>
             {
-                foreach (var credential in associatedCredentials)
+                foreach (var association in associations)
                 {
-                    if (allCredentials.Any(x => x.Id == credential.Password_Id))
+                    if (allCredentials.Any(x => x.Id == association.Password_Id))
                     {
-                        if (!associatedCredentials.Any(x => x.Id != credential.Id && x.Password_Id == credential.Password_Id && x.URL.Contains(credential.URL)))
+                        if (!associations.Any(x => x.Id != association.Id && x.Password_Id == association.Password_Id && x.URL.Contains(association.URL)))
                             continue;
                     }
 
-                    realmDB.Remove(credential);
+                    realmDB.Remove(association);
                 }
             });
         }
 
         public bool CanUseAutofill()
         {
-            return (int)Build.VERSION.SdkInt >= 26;
+            return Build.VERSION.SdkInt >= BuildVersionCodes.O;
         }
 
         public void ClearAutofillData()
