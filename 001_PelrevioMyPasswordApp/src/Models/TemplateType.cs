@@ -24,14 +24,14 @@ namespace Pelrevio.MyPasswordApp.Models
             Name = name;
             Icon = icon;
             CategoryId = categoryId;
-            FolderType = SetFolderType(name);
+            FolderType = GetFolderType(name);
         }
 
         /// <summary>
         /// Exact, case-sensitive name match. For example "Articles" gives "article", and any other
         /// name gives null.
         /// </summary>
-        string SetFolderType(string name)
+        string GetFolderType(string name)
         {
             if (name == "Articles")
             {
