@@ -144,9 +144,7 @@ namespace Pelrevio.MyPasswordApp
                 url = GetCloverUri(url);
             }
 
-            Uri uri = null;
-
-            uri = new Uri(url);
+            Uri uri = new Uri(url);
             uri = AddUpdateQuery(uri, "identifier", AppVersion.ToString());
 
             return uri;
@@ -160,9 +158,7 @@ namespace Pelrevio.MyPasswordApp
         {
             string url = string.Format(URLGETTEMPLATEV2, UserLogin.Datacenter, transactionType);
             url = GetCloverUri(url);
-            Uri uri = null;
-
-            uri = new Uri(url);
+            Uri uri = new Uri(url);
             uri = AddUpdateQuery(uri, "identifier", AppVersion.ToString());
 
             return uri;
@@ -196,8 +192,8 @@ namespace Pelrevio.MyPasswordApp
                 results.Message = "Error communicating with pelrevio server: " + UserLogin.Datacenter;
                 return null;
             }
-            var appVersion = (APIVersion)JsonConvert.DeserializeObject(result, typeof(APIVersion));
-            results.Data = appVersion.Results.Version;
+            var apiVersion = (APIVersion)JsonConvert.DeserializeObject(result, typeof(APIVersion));
+            results.Data = apiVersion.Results.Version;
             return results;
         }
 
@@ -206,7 +202,7 @@ namespace Pelrevio.MyPasswordApp
         /// organizationKey. On success the server supplies the user's email and id, which replace
         /// those on UserLogin.
         /// </summary>
-        public Results SSOAuthenticaiton(string scope, string ssoCode)
+        public Results SSOAuthentication(string scope, string ssoCode)
         {
             string transactionType = "sso/auth";
             var uri = V2GetInitializedUri(transactionType);
@@ -445,9 +441,9 @@ namespace Pelrevio.MyPasswordApp
                 // instead of adding a second one.
                 uri = AddUpdateQuery(uri, "requestType", "clients");
 
-                bool keepGoing = false;
+                bool lastPageReached = false;
 
-                while (!keepGoing)
+                while (!lastPageReached)
                 {
                     var response = (APIV2Response<Client>)JsonConvert.DeserializeObject(GetResponse(uri.AbsoluteUri), typeof(APIV2Response<Client>));
                     if (response.success && response.data.Count > 0)
@@ -458,7 +454,7 @@ namespace Pelrevio.MyPasswordApp
                     }
                     else
                     {
-                        keepGoing = true;
+                        lastPageReached = true;
                     }
                 }
 
@@ -741,7 +737,7 @@ namespace Pelrevio.MyPasswordApp
         /// Blocking twin of GetPasswordFromId. Returns the decrypted password, or null if the
         /// server fails or the call throws.
         /// </summary>
-        public string GetPasswordFromIdNonAsnyc(long passwordId)
+        public string GetPasswordFromIdNonAsync(long passwordId)
         {
             string transactionType = $"passwords/{passwordId}?decrypt=true";
             var uri = V2GetInitializedUri(transactionType);
@@ -796,11 +792,11 @@ namespace Pelrevio.MyPasswordApp
         {
             string transactionType = "permissions";
             var uri = V2GetInitializedUri(transactionType);
-            var resposne = Send(uri.AbsoluteUri, "GET");
+            var response = Send(uri.AbsoluteUri, "GET");
 
             try
             {
-                return (APIV2PermissionList)JsonConvert.DeserializeObject(resposne, typeof(APIV2PermissionList));
+                return (APIV2PermissionList)JsonConvert.DeserializeObject(response, typeof(APIV2PermissionList));
             }
             catch (Exception e)
             {
@@ -1005,9 +1001,9 @@ namespace Pelrevio.MyPasswordApp
             string transactionType = "documents/all";
             var uri = V2GetInitializedUri(transactionType);
 
-            foreach (var i in parameters)
+            foreach (var param in parameters)
             {
-                uri = AddQuery(uri, i.Key, i.Value);
+                uri = AddQuery(uri, param.Key, param.Value);
             }
 
             var response = GetResponse(uri.AbsoluteUri, false);
@@ -1019,9 +1015,9 @@ namespace Pelrevio.MyPasswordApp
             string transactionType = "documents/document";
             var uri = V2GetInitializedUri(transactionType);
 
-            foreach (var i in parameters)
+            foreach (var param in parameters)
             {
-                uri = AddQuery(uri, i.Key, i.Value);
+                uri = AddQuery(uri, param.Key, param.Value);
             }
             var response = GetResponse(uri.AbsoluteUri, false);
             return ((APIDocumentAttributes)JsonConvert.DeserializeObject(response, typeof(APIDocumentAttributes))).Details;
@@ -1032,9 +1028,9 @@ namespace Pelrevio.MyPasswordApp
             string transactionType = "documents/folders";
             var uri = V2GetInitializedUri(transactionType);
 
-            foreach (var i in parameters)
+            foreach (var param in parameters)
             {
-                uri = AddQuery(uri, i.Key, i.Value);
+                uri = AddQuery(uri, param.Key, param.Value);
             }
             var response = GetResponse(uri.AbsoluteUri, false);
             return ((APIDocumentFolder)JsonConvert.DeserializeObject(response, typeof(APIDocumentFolder))).Results;
@@ -1116,20 +1112,20 @@ namespace Pelrevio.MyPasswordApp
 
                 using (Stream responseStream = response.GetResponseStream())
                 {
-                    int count = -1;
+                    int nextByte = -1;
                     List<byte> byteResult = new List<byte>();
 
                     // Reads one byte at a time until ReadByte returns -1, which marks the end of
                     // the stream.
                     do
                     {
-                        count = responseStream.ReadByte();
-                        if (count != -1)
+                        nextByte = responseStream.ReadByte();
+                        if (nextByte != -1)
                         {
-                            byteResult.Add((byte)count);
+                            byteResult.Add((byte)nextByte);
                         }
 
-                    } while (count != -1);
+                    } while (nextByte != -1);
 
                     result = byteResult.ToArray();
                 }
@@ -1331,8 +1327,7 @@ namespace Pelrevio.MyPasswordApp
         {
             UriBuilder builder = new UriBuilder(uri);
             var query = HttpUtility.ParseQueryString(uri.Query);
-            var query2 = value;
-            query.Add(name, System.Net.WebUtility.UrlEncode(query2));
+            query.Add(name, System.Net.WebUtility.UrlEncode(value));
             builder.Query = query.ToString();
             return builder.Uri;
         }
@@ -1344,8 +1339,7 @@ namespace Pelrevio.MyPasswordApp
         {
             UriBuilder builder = new UriBuilder(uri);
             var query = HttpUtility.ParseQueryString(uri.Query);
-            var query2 = value;
-            query[name] = System.Net.WebUtility.UrlEncode(query2);
+            query[name] = System.Net.WebUtility.UrlEncode(value);
             builder.Query = query.ToString();
             return builder.Uri;
         }

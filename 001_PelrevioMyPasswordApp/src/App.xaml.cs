@@ -205,10 +205,7 @@ namespace Pelrevio.MyPasswordApp
                     else
                     {
 
-                        LocalAuthentication auth = new LocalAuthentication();
-
-                        
-                        app.MainPage = auth;
+                        app.MainPage = new LocalAuthentication();
                         
                     }
                 }

@@ -400,7 +400,7 @@ namespace Pelrevio.MyPasswordApp
             get
             {
                 // -1 means no previous autofill credential, the same value ResetSettings writes.
-                return CurrentSettings.GetValueOrDefault(KEY_OLD_AUTOFILL_CREDENTIAL_ID, Convert.ToInt64(-1));
+                return CurrentSettings.GetValueOrDefault(KEY_OLD_AUTOFILL_CREDENTIAL_ID, -1L);
             }
             set
             {

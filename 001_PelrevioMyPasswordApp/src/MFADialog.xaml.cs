@@ -152,18 +152,18 @@ namespace Pelrevio.MyPasswordApp
             try
             {
                 await Task.Run(async () => {
-                    float ellapsedTime = 0;
+                    float elapsedTime = 0;
                     do
                     {
-                        // ellapsedTime counts seconds in steps of 10, so the cap of 1000000 allows up
+                        // elapsedTime counts seconds in steps of 10, so the cap of 1000000 allows up
                         // to 100000 polls unless the link is clicked or the user backs out first.
                         await Task.Delay(10000);//wait 10 seconds
-                        ellapsedTime += 10;
+                        elapsedTime += 10;
                         // An empty code asks the server whether the magic link has been clicked; true
                         // ends the loop.
                         magicLinkClick = !magicLinkStopped && DataStore.MFAChallenge("");
                         
-                    } while (!magicLinkClick && ellapsedTime < 1000000 && !magicLinkStopped);
+                    } while (!magicLinkClick && elapsedTime < 1000000 && !magicLinkStopped);
 
                 });
             }

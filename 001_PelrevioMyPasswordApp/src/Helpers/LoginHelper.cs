@@ -27,7 +27,7 @@ namespace Pelrevio.MyPasswordApp.Helpers
 
                 if(!string.IsNullOrEmpty(ssoCode))
                 {
-                    results = DataStore.CurrentAPIAdapter.SSOAuthenticaiton("everything", ssoCode);
+                    results = DataStore.CurrentAPIAdapter.SSOAuthentication("everything", ssoCode);
                 }
                 else
                 {

@@ -503,7 +503,7 @@ namespace Pelrevio.MyPasswordApp.Services
         {
             // On a null result an alert is queued but not awaited, and null is still returned to
             // the caller.
-            string password = ApiAdapter.GetPasswordFromIdNonAsnyc(credential.Id);
+            string password = ApiAdapter.GetPasswordFromIdNonAsync(credential.Id);
             if (password == null)
             {
                 Application.Current.MainPage.DisplayAlert("There was a problem", "A problem occcured while trying to retrieve your password", "Ok");
