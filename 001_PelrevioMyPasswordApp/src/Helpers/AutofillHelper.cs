@@ -82,8 +82,8 @@ namespace Pelrevio.MyPasswordApp.Helpers
             var allCredUrls = allCredentials.Where(cred => !String.IsNullOrEmpty(cred.URL) &&
                                                tags.Any(tag => !String.IsNullOrEmpty(tag) && (cred.URL.Contains(tag) || tag.Contains(cred.URL))))
                                            .ToList();
-            var allAutofillAssociations = realmDB.All<AutofillAssociation>().ToList().Where(cred => !String.IsNullOrEmpty(cred.URL) &&
-                                                                                            tags.Any(tag => !String.IsNullOrEmpty(tag) && (cred.URL.Contains(tag) || tag.Contains(cred.URL))))
+            var allAutofillAssociations = realmDB.All<AutofillAssociation>().ToList().Where(association => !String.IsNullOrEmpty(association.URL) &&
+                                                                                            tags.Any(tag => !String.IsNullOrEmpty(tag) && (association.URL.Contains(tag) || tag.Contains(association.URL))))
                                                                                             .ToList();
 
             
@@ -97,9 +97,7 @@ namespace Pelrevio.MyPasswordApp.Helpers
                 allAssociatedCreds.Add(matchingCredential);
             }
 
-            var combinedList = allAssociatedCreds.Concat(allCredUrls).ToList();
-
-            return combinedList;
+            return allAssociatedCreds.Concat(allCredUrls).ToList();
         }
 
         public List<Credential> GetAllCredentials() => RealmDBFactory.GetInstance().All<Credential>().ToList();

@@ -118,9 +118,9 @@ namespace Pelrevio.MyPasswordApp.Helpers
 
         public string FormatUrl(string url)
         {
-            Regex sWhitespace = new Regex(@"http(s)?:\/\/", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+            Regex httpScheme = new Regex(@"http(s)?:\/\/", RegexOptions.Compiled | RegexOptions.IgnoreCase);
 
-            if(!string.IsNullOrEmpty(url) && !sWhitespace.IsMatch(url))
+            if(!string.IsNullOrEmpty(url) && !httpScheme.IsMatch(url))
             {
                 return $"http://{url}";
             }

@@ -17,7 +17,7 @@ namespace Pelrevio.MyPasswordApp.Helpers
             // affecting other requests. Empty strings are sent as-is rather than omitted.
             return new List<KeyValuePair<string, string>>()
             {
-                new KeyValuePair<string,string>("resultsPerPage", (20).ToString()),
+                new KeyValuePair<string,string>("resultsPerPage", DocumentConstants.PageCount.ToString()),
                 new KeyValuePair<string,string>("orderBy",""),
                 new KeyValuePair<string,string>("searchTxt",""),
                 new KeyValuePair<string,string>("orderDir","")

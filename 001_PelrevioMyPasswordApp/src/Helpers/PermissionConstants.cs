@@ -80,7 +80,7 @@ namespace Pelrevio.MyPasswordApp.Helpers
         public const long DigidocsDelete = 66L;
         public const long SiteAdministratorDeluxe = 67L;
         public const long SiteUserAdd = 68L;
-        public const long SireUserEdi = 69L;
+        public const long SiteUserEdit = 69L;
         public const long SiteUserDisable = 70L;
         public const long SecurityGroupManage = 71L;
         public const long SecurityGroupView = 72L;

@@ -65,7 +65,6 @@ namespace Pelrevio.MyPasswordApp.Helpers
 
         public static Realm GetInstance()
         {
-            var dbFactory = new RealmDBFactory();
             // The key must be set before opening, otherwise an encrypted file cannot be read.
             RealmDBConfig.EncryptionKey = RealmDBEncryptionKey;
             return Realm.GetInstance(RealmDBConfig);
@@ -73,7 +72,6 @@ namespace Pelrevio.MyPasswordApp.Helpers
 
         public static Task<Realm> GetInstanceAsync()
         {
-            var dbFactory = new RealmDBFactory();
             RealmDBConfig.EncryptionKey = RealmDBEncryptionKey;
             return Realm.GetInstanceAsync(RealmDBConfig);
         }
@@ -84,7 +82,6 @@ namespace Pelrevio.MyPasswordApp.Helpers
         /// </summary>
         public static void DeleteAllData()
         {
-            var dbFactory = new RealmDBFactory();
             RealmDBConfig.EncryptionKey = RealmDBEncryptionKey;
             var realmDB = Realm.GetInstance(RealmDBConfig);
             using (var transaction = realmDB.BeginWrite())

@@ -16,8 +16,8 @@ namespace Pelrevio.MyPasswordApp.Helpers
             try
             {
                 var uri = new Uri(ssoURL);
-                var qscl = System.Web.HttpUtility.ParseQueryString(uri.Query);
-                return qscl["redirect_uri"];
+                var queryParams = System.Web.HttpUtility.ParseQueryString(uri.Query);
+                return queryParams["redirect_uri"];
             }
             catch (Exception)
             {
@@ -33,8 +33,8 @@ namespace Pelrevio.MyPasswordApp.Helpers
             try
             {
                 var uri = new Uri(ssoRedirect);
-                var qscl = System.Web.HttpUtility.ParseQueryString(uri.Query);
-                return qscl["code"];
+                var queryParams = System.Web.HttpUtility.ParseQueryString(uri.Query);
+                return queryParams["code"];
             }
             catch (Exception)
             {

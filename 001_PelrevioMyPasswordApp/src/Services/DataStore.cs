@@ -383,7 +383,7 @@ namespace Pelrevio.MyPasswordApp.Services
             AppSettings.OrganizationBranding = ApiAdapter.GetOrganizationBranding();
         }
 
-        public static Task BeginInvokeOnMainThreadAsync(Action a)
+        public static Task BeginInvokeOnMainThreadAsync(Action action)
         {
             var tcs = new TaskCompletionSource<bool>();
             // Wraps the fire-and-forget main-thread call in a task that completes or faults once
@@ -392,7 +392,7 @@ namespace Pelrevio.MyPasswordApp.Services
             {
                 try
                 {
-                    a();
+                    action();
                     tcs.SetResult(true);
                 }
                 catch (Exception e)
@@ -727,7 +727,7 @@ namespace Pelrevio.MyPasswordApp.Services
             };
             // Document templates are added only when permission 74 is held; Articles need
             // permission 64. Credentials are always present.
-            if (PermissionStore.HasAccess(74))
+            if (PermissionStore.HasAccess(PermissionConstants.DocumentView))
             {
                 templateTypes.AddRange(new List<TemplateType>()
                 {
@@ -751,7 +751,7 @@ namespace Pelrevio.MyPasswordApp.Services
 	                new TemplateType ( 24,	"Locations", "\uF1AD", 4 ),
 	                    });
             }
-            if (PermissionStore.HasAccess(64))
+            if (PermissionStore.HasAccess(PermissionConstants.DigidocsView))
             {
                 templateTypes.AddRange(new List<TemplateType>()
                 {

@@ -37,10 +37,10 @@ namespace Pelrevio.MyPasswordApp.Services
         public static string WriteLog(string message = "", Exception exception = null)
         {
             string ppRequestID = Guid.NewGuid().ToString();
-            var eventTime = SetExceptionInfo(SetUserInformation(SetDeviceInfo(new LogEvent() { EventTime = DateTime.UtcNow })), exception);
-            eventTime.Message = message;          
+            var logEvent = SetExceptionInfo(SetUserInformation(SetDeviceInfo(new LogEvent() { EventTime = DateTime.UtcNow })), exception);
+            logEvent.Message = message;          
 
-            SendLog(eventTime, ppRequestID);
+            SendLog(logEvent, ppRequestID);
             return ppRequestID;
         }
 

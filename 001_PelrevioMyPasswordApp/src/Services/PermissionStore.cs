@@ -10,21 +10,21 @@ namespace Pelrevio.MyPasswordApp.Services
         {
             get 
             { 
-                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == 36); 
+                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == PermissionConstants.FolderAddEdit); 
             }
         }
         public static bool PasswordAdd
         {
             get
             {
-                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == 9);
+                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == PermissionConstants.PasswordAdd);
             }
         }
         public static bool PasswordEdit
         {
             get
             {
-                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == 10);
+                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == PermissionConstants.PasswordEdit);
             }
         }
 
@@ -32,7 +32,7 @@ namespace Pelrevio.MyPasswordApp.Services
         {
             get
             {
-                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == 13);
+                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == PermissionConstants.PasswordView);
             }
         }
 
@@ -40,28 +40,28 @@ namespace Pelrevio.MyPasswordApp.Services
         {
             get
             {
-                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == 11);
+                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == PermissionConstants.PasswordArchive);
             }
         }
         public static bool MyVaultAccess
         {
             get
             {
-                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == 57);
+                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == PermissionConstants.VaultAccess);
             }
         }
         public static bool CredentialTypesAddEdit
         {
             get
             {
-                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == 52);
+                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == PermissionConstants.CredentialTypeAddEdit);
             }
         }
         public static bool PasswordTotpAddRemove
         {
             get 
             {
-                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == 128);
+                return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().Any (x => x.Id == PermissionConstants.PasswordTotpAddRemove);
             }
         }
 
@@ -74,7 +74,7 @@ namespace Pelrevio.MyPasswordApp.Services
         {
             get
             {
-                List<long> docPermissions = new List<long>{ 64, 65, 66, 73, 74, 75};
+                List<long> docPermissions = new List<long>{ PermissionConstants.DigidocsView, PermissionConstants.DigidocsAddEdit, PermissionConstants.DigidocsDelete, PermissionConstants.DocumentAddEdit, PermissionConstants.DocumentView, PermissionConstants.DocumentDelete };
                 return RealmDBFactory.GetInstance().All<Pelrevio.MyPasswordApp.Models.Permission>().ToList().Any(x => docPermissions.Exists(y => x.Id == y));
             }
         }
