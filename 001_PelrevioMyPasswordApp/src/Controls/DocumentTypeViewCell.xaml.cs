@@ -21,9 +21,9 @@ namespace Pelrevio.MyPasswordApp.Controls
             // Id 2 picks the brand font, any other Id the regular font. The cast throws if
             // BindingContext is null or not a TemplateType.
             if(((TemplateType)BindingContext).Id == 2L)
-                    TemplateIcon.FontFamily = (string)((Label)App.Current.Resources["FontAwesomeBrands"]).FontFamily;
+                    TemplateIcon.FontFamily = ((Label)App.Current.Resources["FontAwesomeBrands"]).FontFamily;
             else
-                    TemplateIcon.FontFamily = (string)((Label)App.Current.Resources["FontAwesomeRegular"]).FontFamily;
+                    TemplateIcon.FontFamily = ((Label)App.Current.Resources["FontAwesomeRegular"]).FontFamily;
 
             // Replaces the XAML placeholder glyph each time the cell appears.
             ImgAction.Text = ActionIcon;

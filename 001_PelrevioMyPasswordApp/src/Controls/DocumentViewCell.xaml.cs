@@ -21,9 +21,9 @@ namespace Pelrevio.MyPasswordApp.Controls
         {
             base.OnAppearing();
 
-            var me = (DocumentFolderView)this.BindingContext;
+            var documentFolderView = (DocumentFolderView)this.BindingContext;
 
-            if (me.IsFolder)
+            if (documentFolderView.IsFolder)
             {
                 // The resource must be a Label; only its FontFamily is copied.
                 TemplateIcon.FontFamily = ((Label)(Application.Current.Resources["FontAwesomeRegular"])).FontFamily;
@@ -32,7 +32,7 @@ namespace Pelrevio.MyPasswordApp.Controls
             {
                 // Template type 2 takes its TypeIcon glyph from the brands font; every other
                 // document uses regular.
-                if (me.DocumentItem.TemplateTypeId == 2)
+                if (documentFolderView.DocumentItem.TemplateTypeId == 2)
                 {
                     TemplateIcon.FontFamily = ((Label)(Application.Current.Resources["FontAwesomeBrands"])).FontFamily;
                 }

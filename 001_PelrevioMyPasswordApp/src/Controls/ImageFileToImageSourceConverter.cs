@@ -26,8 +26,7 @@ namespace Pelrevio.MyPasswordApp.Controls
                 var logo = RealmDBFactory.GetInstance().All<Logo>().Where(x => x.Id == AppSettings.LogoId).FirstOrDefault();
                 var logoBytes = logo.LogoByteArray;
                 // Every call of the factory gets a new stream over the logo's bytes.
-                var source = ImageSource.FromStream(() => { return new MemoryStream(logoBytes);});
-                return source;
+                return ImageSource.FromStream(() => { return new MemoryStream(logoBytes);});
             }
         }
 

@@ -92,7 +92,7 @@ namespace Pelrevio.MyPasswordApp.Controls
             tapSetDeleteCode.Tapped += async (s, e) =>
             {
                 // Removal is only staged here: TOTPSet goes false and deleteCode true, but nothing
-                // is deleted until the owner calls DeleteCode. ResetDeltedCode reverses the
+                // is deleted until the owner calls DeleteCode. ResetDeletedCode reverses the
                 // staging if the save is abandoned.
                 if(await Application.Current.MainPage.DisplayAlert("Confirm", "Are you Sure? \nWarning: TOTP needs to be disabled from the service it's attached to before being removed here. Failing to do so could lead to loss of access to the account that requires it.", "Remove TOTP", "Cancel"))
                 {
@@ -122,7 +122,7 @@ namespace Pelrevio.MyPasswordApp.Controls
             return result;
         }
 
-        public void ResetDeltedCode()
+        public void ResetDeletedCode()
         {
             this.TOTPSet = true;
             this.deleteCode = false;

@@ -599,7 +599,7 @@ namespace Pelrevio.MyPasswordApp.Pages
 
                 if (!saveSuccess)
                 {
-                    totpElement.ResetDeltedCode();
+                    totpElement.ResetDeletedCode();
                 }
             }
 

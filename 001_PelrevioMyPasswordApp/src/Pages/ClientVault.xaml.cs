@@ -73,8 +73,7 @@ namespace Pelrevio.MyPasswordApp.Pages
         {
             // Both flags are false, so only rows that are neither a personal nor a company vault
             // are listed. This load sorts by SortOrderId, while search results sort by Name.
-            var data = RealmDBFactory.GetInstance().All<Client>().Where(x => x.IsVault == IsPersonalVault && x.Is_Company_Vault == IsCompanyVault).OrderBy(y => y.SortOrderId).ToList();
-            dataSource = data;
+            dataSource = RealmDBFactory.GetInstance().All<Client>().Where(x => x.IsVault == IsPersonalVault && x.Is_Company_Vault == IsCompanyVault).OrderBy(y => y.SortOrderId).ToList();
             ClientView.ItemsSource = dataSource;
         }
 
@@ -142,16 +141,14 @@ namespace Pelrevio.MyPasswordApp.Pages
             var searchText = srbVault.Text ?? "";
             // An empty or null search text becomes "", which Contains matches for every name, so
             // clearing the text shows all clients.
-            var data = realmDb.All<Client>().Where(x => x.IsVault == IsPersonalVault && x.Is_Company_Vault == IsCompanyVault && x.Name.Contains(searchText, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x.Name).ToList();
-            dataSource = data;
+            dataSource = realmDb.All<Client>().Where(x => x.IsVault == IsPersonalVault && x.Is_Company_Vault == IsCompanyVault && x.Name.Contains(searchText, StringComparison.OrdinalIgnoreCase)).OrderBy(x => x.Name).ToList();
             ClientView.ItemsSource = dataSource;
         }
 
         private void CloseSearch()
         {
             var realmDb = RealmDBFactory.GetInstance();
-            var data = realmDb.All<Client>().Where(x => x.IsVault == IsPersonalVault && x.Is_Company_Vault == IsCompanyVault).OrderBy(x => x.Name).ToList();
-            dataSource = data;
+            dataSource = realmDb.All<Client>().Where(x => x.IsVault == IsPersonalVault && x.Is_Company_Vault == IsCompanyVault).OrderBy(x => x.Name).ToList();
             ClientView.ItemsSource = dataSource;
             srbVault.IsVisible = false;
         }

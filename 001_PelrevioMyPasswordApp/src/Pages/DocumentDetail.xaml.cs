@@ -38,12 +38,12 @@ namespace Pelrevio.MyPasswordApp.Pages
             {
                 if (DocumentItem.Type != "article")
                 {
-                    var document = new ScrollView();
+                    var scrollView = new ScrollView();
                     // Reached on every pass, so DetailContent is re-parented into a fresh
                     // ScrollView each time, but only the last one stays on the page. Articles keep
                     // the plain StackLayout.
-                    document.Content = DetailContent;
-                    Content = document;
+                    scrollView.Content = DetailContent;
+                    Content = scrollView;
                 }
 
                 // Any attribute that fails to parse or has no builder is dropped silently and the

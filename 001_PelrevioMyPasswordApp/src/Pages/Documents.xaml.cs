@@ -102,22 +102,22 @@ namespace Pelrevio.MyPasswordApp.Pages
                 return;
             }
 
-            var passwordView = (DocumentFolderView)e.Item;
+            var documentView = (DocumentFolderView)e.Item;
             // Inaccessible entries are only deselected, so a tap on them never navigates.
-            if (!passwordView.IsAccessible)
+            if (!documentView.IsAccessible)
             {
                 ((ListView)sender).SelectedItem = null;
                 return;
             }
 
-            if (passwordView.IsFolder)
+            if (documentView.IsFolder)
             {
-                var documentsPage = new Documents(Template, ClientId, passwordView);
+                var documentsPage = new Documents(Template, ClientId, documentView);
                 Navigation.PushAsync(documentsPage);
             }
             else
             {
-                var documentDetail = new DocumentDetail(passwordView.DocumentItem);
+                var documentDetail = new DocumentDetail(documentView.DocumentItem);
                 Navigation.PushAsync(documentDetail);
             }
 

@@ -20,7 +20,6 @@ namespace Pelrevio.MyPasswordApp.Pages
         public LocalAuthentication()
         {
             InitializeComponent();
-            var tt = AppSettings.LogoId;
             this.BindingContext = this;
             this.IsSetup = AppSettings.SecurityOption == "";
 
@@ -92,10 +91,10 @@ namespace Pelrevio.MyPasswordApp.Pages
             // The PIN dialog completes this source; awaiting its Task holds this method until the
             // dialog reports a result.
             TaskCompletionSource<bool> authResult = new TaskCompletionSource<bool>();
-            PINDialog __dialog = new PINDialog(authResult);
-            __dialog.IsAuthenticating = false;
+            PINDialog pinDialog = new PINDialog(authResult);
+            pinDialog.IsAuthenticating = false;
 
-            await Application.Current.MainPage.Navigation.PushModalAsync(__dialog);
+            await Application.Current.MainPage.Navigation.PushModalAsync(pinDialog);
 
             var result = await authResult.Task;
 
@@ -121,10 +120,10 @@ namespace Pelrevio.MyPasswordApp.Pages
             AppSettings.SecurityOption = "TouchID/FaceID";
 
             // Wait blocks the calling thread until the availability check finishes.
-            var ff = Task.Run(() => CrossFingerprint.Current.IsAvailableAsync(false));
-            ff.Wait();
+            var isAvailableTask = Task.Run(() => CrossFingerprint.Current.IsAvailableAsync(false));
+            isAvailableTask.Wait();
 
-            if (!ff.Result)
+            if (!isAvailableTask.Result)
             {
 
                 await this.DisplayAlert("Touch/Face ID not Available", "Touch/Face ID is not available on this device. Please select a different mode...", "OK");

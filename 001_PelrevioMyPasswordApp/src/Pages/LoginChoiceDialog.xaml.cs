@@ -37,12 +37,12 @@ namespace Pelrevio.MyPasswordApp.Pages
 
             if (AppSettings.RememberMe)
             {
-                LoginDialog ld = new LoginDialog();
+                LoginDialog loginDialog = new LoginDialog();
                 // A remembered user is prefilled, but the password is blanked so the login page
                 // always asks for it again.
                 user.Password = "";
-                ld.LoginUserItem = user;
-                Application.Current.MainPage = ld;
+                loginDialog.LoginUserItem = user;
+                Application.Current.MainPage = loginDialog;
             }
             else
             {

@@ -6,7 +6,7 @@ using Xamarin.Forms.Xaml;
 namespace Pelrevio.MyPasswordApp.Controls
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class AuotfillCredentialViewCell : ViewCell
+    public partial class AutofillCredentialViewCell : ViewCell
     {
         private TOTPHelper totpHelper;
 
@@ -14,7 +14,7 @@ namespace Pelrevio.MyPasswordApp.Controls
         /// This is overwritten on every tap.
         /// </summary>
         CredentialFolderView credentialFolderView;
-        public AuotfillCredentialViewCell()
+        public AutofillCredentialViewCell()
         {
             // This must run before btnCopyTOTP or activityCpyTOTPCode are touched, since it
             // creates them.
