@@ -221,10 +221,10 @@ namespace Pelrevio.MyPasswordApp.Pages
             }
 
             // Randomize Anim
-            Animation a1 = new Animation((v) => btnRandomize.Rotation = v, -360, 1);
+            Animation rotateAnimation = new Animation((v) => btnRandomize.Rotation = v, -360, 1);
             // This animation repeats every two seconds for as long as the page lives, because the
             // repeat callback always returns true.
-            a1.Commit(this, "RotateLoop", 16, 2000, null, (v, c) => btnRandomize.Rotation = -360, () => true);
+            rotateAnimation.Commit(this, "RotateLoop", 16, 2000, null, (v, c) => btnRandomize.Rotation = -360, () => true);
 
             // TOTP
             if (CredentialHelper.IsEdit)
@@ -391,7 +391,7 @@ namespace Pelrevio.MyPasswordApp.Pages
             await Task.Delay(100);
         }
 
-        private async Task GenerateRandomPassword()
+        private async Task ShowGeneratedPassword()
         {
             tbxPassword.IsPassword = true;
             tbxPassword.Text = CredentialItem.Password;
@@ -406,7 +406,7 @@ namespace Pelrevio.MyPasswordApp.Pages
             // cancelled after the password arrives.
             RotateElement(btnRandomize, cancelOnPassword.Token);
             CredentialItem.Password = await DataStore.GetRandomPassword();
-            await GenerateRandomPassword();
+            await ShowGeneratedPassword();
             cancelOnPassword.Cancel();
         }
 
@@ -426,16 +426,13 @@ namespace Pelrevio.MyPasswordApp.Pages
             try
             {
                 string error;
-                var CleanPass = "";
-
                 // An empty password box keeps the existing password on edit. The required-field
                 // check below only applies to new credentials.
                 if (!string.IsNullOrEmpty(tbxPassword.Text))
                 {
                     if (CheckPassword(tbxPassword.Text, out error))
                     {
-                        CleanPass = tbxPassword.Text;
-                        CredentialItem.Password = CleanPass;
+                        CredentialItem.Password = tbxPassword.Text;
                     }
                     else
                     {

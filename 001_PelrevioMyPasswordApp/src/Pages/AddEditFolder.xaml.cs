@@ -24,11 +24,11 @@ namespace Pelrevio.MyPasswordApp.Pages
 		{
 			get
 			{
-				List<Folder> folders = RealmDB.All<Folder>().Where(n => n.Client_Id == FolderItem.Client_Id).ToList(); ;
+				List<Folder> folders = RealmDB.All<Folder>().Where(n => n.Client_Id == FolderItem.Client_Id).ToList();
 				// Id 0 marks the "no parent" entry; the selection handler turns it into a null
 				// Parent_Id.
-				Folder d = new Folder() { Name = "No Folder Selected" , Id = 0};
-				folders.Insert(0, d);
+				Folder noFolderSelected = new Folder() { Name = "No Folder Selected" , Id = 0};
+				folders.Insert(0, noFolderSelected);
 				return folders;
 			}
 		}

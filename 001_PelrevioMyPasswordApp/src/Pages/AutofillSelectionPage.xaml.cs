@@ -110,9 +110,9 @@ namespace Pelrevio.MyPasswordApp.Pages
                 IEnumerable<AutofillAssociation> associations = RealmDBFactory.GetInstance().All<AutofillAssociation>().ToList().Where(x => CurrentDomainTags.Any(tag => !String.IsNullOrEmpty(tag) && (x.URL.ToLower().Contains(tag) || tag.Contains(x.URL.ToLower()))));
                 List<CredentialFolderView> associatedCredentials = new List<CredentialFolderView>();
 
-                foreach (AutofillAssociation credential in associations)
+                foreach (AutofillAssociation association in associations)
                 {
-                    var item = CredentialFolderViews.FirstOrDefault(x => x.CredentialItem.Id == credential.Password_Id);
+                    var item = CredentialFolderViews.FirstOrDefault(x => x.CredentialItem.Id == association.Password_Id);
 
                     if (item != null)
                         associatedCredentials.Add(item);

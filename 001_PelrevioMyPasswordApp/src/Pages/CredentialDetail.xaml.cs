@@ -102,8 +102,7 @@ namespace Pelrevio.MyPasswordApp.Pages
             {
                 btnLaunchWebsite.IsVisible = !btnLaunchWebsite.IsVisible;
 
-                string credPassword = DataStore.GetPasswordNonAsync(CredentialItem);
-                CrossClipboard.Current.SetText(credPassword);
+                CrossClipboard.Current.SetText(DataStore.GetPasswordNonAsync(CredentialItem));
             }
 
             btnLaunchWebsite.IsVisible = true;
@@ -235,8 +234,8 @@ namespace Pelrevio.MyPasswordApp.Pages
                 {
                     // The request Id from the log is shown so the failure can be matched to its
                     // log entry.
-                    string wrReq = Logger.WriteLog("Failed to save disable credential", ex);
-                    await DisplayAlert("Disabled Failed", ex.Message + " \n\nRequest Id: " + wrReq, "OK");
+                    string requestId = Logger.WriteLog("Failed to save disable credential", ex);
+                    await DisplayAlert("Disabled Failed", ex.Message + " \n\nRequest Id: " + requestId, "OK");
                 }
             }
             else

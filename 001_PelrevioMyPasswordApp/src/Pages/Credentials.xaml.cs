@@ -360,9 +360,9 @@ namespace Pelrevio.MyPasswordApp.Pages
             }
         }
 
-        private void ShowSlideupMenu(Credential credentail, TaskCompletionSource<bool> authResult)
+        private void ShowSlideupMenu(Credential credential, TaskCompletionSource<bool> authResult)
         {
-            slideMenu.CredentialItem = credentail;
+            slideMenu.CredentialItem = credential;
             slideMenu.TaskSource = authResult;
             slideMenu.InitializeMenu();
             this.ShowMenu();
@@ -573,15 +573,15 @@ namespace Pelrevio.MyPasswordApp.Pages
         {
             var item = new Credential() { Client_Id = clientId };
 
-            AddEditCredential cred;
+            AddEditCredential page;
             // Inside a folder, the new credential is placed in that folder. At the top level it
             // has no folder.
             if (ParentCredentialView != null && ParentCredentialView.IsFolder)
-                cred = new AddEditCredential(item, ParentCredentialView.FolderItem.Id);
+                page = new AddEditCredential(item, ParentCredentialView.FolderItem.Id);
             else
-                cred = new AddEditCredential(item, null);
+                page = new AddEditCredential(item, null);
 
-            await Navigation.PushAsync(cred);
+            await Navigation.PushAsync(page);
         }
 
         void ToolbarItem_Clicked_Settings(object sender, System.EventArgs e)
@@ -647,7 +647,7 @@ namespace Pelrevio.MyPasswordApp.Pages
 
         private void CreateFolder()
         {
-            var layout = new Folder
+            var folder = new Folder
             {
                 Client_Id = ClientId
             };
@@ -656,17 +656,17 @@ namespace Pelrevio.MyPasswordApp.Pages
             // level, the vault name is shown as its parent.
             if (ParentCredentialView != null && ParentCredentialView.IsFolder)
             {
-                layout.Parent_Id = ParentCredentialView.FolderItem.Id;
-                layout.ParentFolderName = ParentCredentialView.FolderItem.Name;
+                folder.Parent_Id = ParentCredentialView.FolderItem.Id;
+                folder.ParentFolderName = ParentCredentialView.FolderItem.Name;
             }
             else
             {
                 var client = RealmDBFactory.GetInstance().All<Client>().FirstOrDefault(x => x.Id == ClientId);
                 if (client != null)
-                    layout.ParentFolderName = client.Name;
+                    folder.ParentFolderName = client.Name;
             }
 
-            var page = new AddEditFolder(layout, null);
+            var page = new AddEditFolder(folder, null);
             Navigation.PushAsync(page);
         }
 

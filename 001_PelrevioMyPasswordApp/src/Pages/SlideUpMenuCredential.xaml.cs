@@ -58,7 +58,7 @@ namespace Pelrevio.MyPasswordApp.Pages
             BackgroundViewColor = new Color(0, 0, 0, 0.5);
 
             // Android gets 30 extra units on top of the 410 base, for 440 in all.
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 HeightRequest += 30;
             }
@@ -134,7 +134,7 @@ namespace Pelrevio.MyPasswordApp.Pages
             lblShowPasswordName.IsEnabled = IsMyVaultItem() || PermissionStore.PasswordView;
 
             // enable disable password while in vault or with archive password permission
-            lblDisablePasswordName.IsEnabled = IsMyVaultItem() || PermissionStore.PasswordArchive; ;
+            lblDisablePasswordName.IsEnabled = IsMyVaultItem() || PermissionStore.PasswordArchive;
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace Pelrevio.MyPasswordApp.Pages
             TapFeedback(lblEditPasswordName);
 
             var addEditCredentialPage = new AddEditCredential(credentialItem);
-            Navigation.PushAsync((addEditCredentialPage));
+            Navigation.PushAsync(addEditCredentialPage);
 
             ParentPage.HideMenu();
         }
@@ -235,13 +235,13 @@ namespace Pelrevio.MyPasswordApp.Pages
 
             await ShowIndicator(copyPasswordActivityIndicator, lblCopyPasswordIcon);
 
-            bool succesful = await helper.CopyPassword(ParentPage);
+            bool successful = await helper.CopyPassword(ParentPage);
 
             await HideIndicator(copyPasswordActivityIndicator, lblCopyPasswordIcon);
 
             // The success popup appears only if the helper reports that the copy worked. A failure
             // leaves the row unchanged.
-            if (succesful)
+            if (successful)
             {
                 ShowSuccessPopup(lblCopyPasswordName, "Copy Successful", "Copy Password");
             }
@@ -395,8 +395,8 @@ namespace Pelrevio.MyPasswordApp.Pages
         /// </summary>
         /// <param name="targetName"> The label to change.</param>
         /// <param name="Message">The success message.</param>
-        /// <param name="OrginalText">The original label text.</param>
-        private async void ShowSuccessPopup(Label targetName, string Message, string OrginalText)
+        /// <param name="originalText">The original label text.</param>
+        private async void ShowSuccessPopup(Label targetName, string Message, string originalText)
         {
             // Completing the task source tells the caller that an action succeeded. TrySetResult
             // ignores later calls once the task has completed.
@@ -404,7 +404,7 @@ namespace Pelrevio.MyPasswordApp.Pages
             {
                 TaskSource.TrySetResult(true);
             }
-            // The label text is replaced for 1.5 seconds and then set to OrginalText. The caller
+            // The label text is replaced for 1.5 seconds and then set to originalText. The caller
             // must pass the label's normal caption, or the row keeps the wrong text.
             targetName.BackgroundColor = Color.GreenYellow;
             targetName.Text = Message;
@@ -413,7 +413,7 @@ namespace Pelrevio.MyPasswordApp.Pages
                                                   c => targetName.BackgroundColor = c,
                                                   1500));
 
-            targetName.Text = OrginalText;
+            targetName.Text = originalText;
             targetName.BackgroundColor = Color.Transparent;
         }
 
@@ -426,9 +426,9 @@ namespace Pelrevio.MyPasswordApp.Pages
             // Vault ownership is looked up fresh in the Realm database on every call, so each
             // permission check reflects the current Client record. A credential whose Client_Id
             // matches no Client counts as not owned, and so do company vaults.
-            Client my_vault = RealmDBFactory.GetInstance().All<Client>().Where(x => x.Id == CredentialItem.Client_Id).FirstOrDefault();
+            Client client = RealmDBFactory.GetInstance().All<Client>().Where(x => x.Id == CredentialItem.Client_Id).FirstOrDefault();
 
-            return (my_vault != null && my_vault.IsVault && !my_vault.Is_Company_Vault) ;
+            return (client != null && client.IsVault && !client.Is_Company_Vault) ;
         }
         #endregion
     }
